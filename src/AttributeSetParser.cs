@@ -1,0 +1,414 @@
+using System;
+using System.Collections;
+using System.Reflection;
+using System.Security;
+using System.Security.Permissions;
+using System.Text;
+
+namespace ManagedMD
+{
+    public class AttributeSet
+    {
+        public ArrayList Attributes;
+
+        public AttributeSet()
+        {
+            Attributes = new ArrayList();
+        }
+    }
+
+    public class AttributeSetParser
+    {
+
+        // This is just early prototype code to convert a CLR assembly's optional
+        // declarative security permission set blob into the corresponding set of
+        // attribute objects.
+
+        static byte ByteArrayToByte(byte[] blob, ref int nPos)
+        {
+            return blob[nPos++];
+        }
+
+        static int ByteArrayToWord(byte[] blob, ref int nPos)
+        {
+            return (int)(blob[nPos++] + ((ushort)blob[nPos++] << 8));
+        }
+
+        static uint ByteArrayToUInt(byte[] blob, ref int nPos)
+        {
+            return blob[nPos++] + ((uint)blob[nPos++] << 8) +
+            ((uint)blob[nPos++] << 16) + ((uint)blob[nPos++] << 24);
+        }
+
+        static ulong ByteArrayToUInt64(byte[] blob, ref int nPos)
+        {
+            ulong t = (ulong)ByteArrayToUInt(blob, ref nPos);
+            t += ((ulong)ByteArrayToUInt(blob, ref nPos)) << 32;
+            return t;
+        }
+
+        static uint ByteArrayToLength(byte[] blob, ref int nPos)
+        {
+            byte len = blob[nPos];
+
+            if ((len & 0x80) == 0)
+            {
+                // 0bbbbbbb
+                // high bit is not set -- 1 byte length
+                nPos += 1;
+                return len & 0x7Fu;
+            }
+            if ((len & 0xC0) == 0x80)
+            {
+                // 10bblllllllllllll
+                // next highest bit is not set -- 2 byte length
+                nPos += 2;
+                return ((len & 0x3Fu) << 8) | blob[nPos - 1];
+            }
+            if ((len & 0xE0) == 0xC0)
+            {
+                // 110bllllllllllllllllllllllllllllll
+                // 4 byte length
+                nPos += 4;
+                return ((len & 0x1Fu) << 24) | ((uint)blob[nPos - 3] << 16) |
+                ((uint)blob[nPos - 2] << 8) | (uint)blob[nPos - 1];
+            }
+
+            return 0;       // illegal length encoding
+        }
+
+        static string ByteArrayToString(byte[] blob, ref int nPos, uint nSize)
+        {
+            StringBuilder sb = new StringBuilder();
+            char c;
+
+            for (uint i = 0; i < nSize; i++)
+            {
+                c = (char)blob[nPos + i];
+                sb.Append(c);
+            }
+            nPos += (int)nSize;
+
+            return sb.ToString();
+        }
+
+        static object ByteArrayToObject(byte bType, byte[] blob, ref int nPos)
+        {
+            uint len;
+            switch (bType)
+            {
+                case 2:
+                    return (ByteArrayToByte(blob, ref nPos) != 0) ? true : false;
+
+                case 3:
+                    return (char)ByteArrayToWord(blob, ref nPos);
+
+                case 4:
+                    return (sbyte)ByteArrayToByte(blob, ref nPos);
+
+                case 5:
+                    return (byte)ByteArrayToByte(blob, ref nPos);
+
+                case 6:
+                    return (short)ByteArrayToWord(blob, ref nPos);
+
+                case 7:
+                    return (ushort)ByteArrayToWord(blob, ref nPos);
+
+                case 8:
+                    return (int)ByteArrayToUInt(blob, ref nPos);
+
+                case 9:
+                    return (uint)ByteArrayToUInt(blob, ref nPos);
+
+                case 10:
+                    return (long)ByteArrayToUInt64(blob, ref nPos);
+
+                case 11:
+                    return (ulong)ByteArrayToUInt64(blob, ref nPos);
+
+                case 12:
+                    return (float)0;
+
+                case 13:
+                    return (double)0;
+
+                case 14:
+                    if (blob[nPos] == 0xFF)
+                    {
+                        nPos++;
+                        return null;
+                    }
+                    else
+                    {
+                        len = (uint)ByteArrayToLength(blob, ref nPos);
+                        return (object)ByteArrayToString(blob, ref nPos, len);
+                    }
+
+                default:
+                    System.Console.WriteLine("Unsupported serialization type");
+                    return null;
+            }
+        }
+
+        static object ByteArrayToEnum(string sEnumType, byte[] blob, ref int nPos)
+        {
+            System.Type tEnum = System.Type.GetType(sEnumType);
+
+            if (tEnum == null)
+            {
+                System.Console.WriteLine("Error getting enum type");
+                return null;
+            }
+
+            switch (System.Type.GetTypeCode(tEnum))
+            {
+                case TypeCode.Byte:
+                    return (byte)ByteArrayToByte(blob, ref nPos);
+
+                case TypeCode.SByte:
+                    return (sbyte)ByteArrayToByte(blob, ref nPos);
+
+                case TypeCode.Char:
+                    return (char)ByteArrayToByte(blob, ref nPos);
+
+                case TypeCode.Int16:
+                    return (short)ByteArrayToWord(blob, ref nPos);
+
+                case TypeCode.UInt16:
+                    return (ushort)ByteArrayToWord(blob, ref nPos);
+
+                case TypeCode.Int32:
+                    return (int)ByteArrayToUInt(blob, ref nPos);
+
+                case TypeCode.UInt32:
+                    return (uint)ByteArrayToUInt(blob, ref nPos);
+
+                case TypeCode.Int64:
+                    return (long)ByteArrayToUInt64(blob, ref nPos);
+
+                case TypeCode.UInt64:
+                    return (ulong)ByteArrayToUInt64(blob, ref nPos);
+
+                default:
+                    System.Console.WriteLine("Unsupported enumeration type");
+                    return null;
+            }
+        }
+
+        public static AttributeSet ParseAttributeSet(SecurityAction action, byte[] blob, Module m)
+        {
+            AttributeSet attrSet = new AttributeSet();
+
+            int nPos = 0;
+            if (blob[nPos] != '.')
+            {
+                throw new System.ArgumentException("blob does not represent an attribute set");
+            }
+            nPos++;     // .
+
+            uint nCount = (uint)ByteArrayToLength(blob, ref nPos);
+
+            for (uint i = 0; i < nCount; i++)
+            {
+                SecurityAttribute attr = ParseAttribute(action, blob, ref nPos, m);
+                attrSet.Attributes.Add(attr);
+            }
+
+            return attrSet;
+        }
+
+        private static SecurityAttribute ParseAttribute(SecurityAction action, byte[] blob, ref int nPos, Module m)
+        {
+            uint len = (uint)ByteArrayToLength(blob, ref nPos);
+
+            // get type name string and its byte size
+            string sTypeName = ByteArrayToString(blob, ref nPos, len);
+
+            // get total byte size of blob
+            uint nBlobSize = (uint)ByteArrayToLength(blob, ref nPos);
+
+            // get the number of named arguments
+            int nStart = nPos;
+            uint nArgs = (uint)ByteArrayToLength(blob, ref nPos);
+            int nSize = nPos - nStart;
+
+            // for each named argument, get it's name and value
+            int nFieldStart = nPos;
+            nPos += (int)(nBlobSize - nSize);
+
+            SecurityAttribute attr = MakeAttributeInstance(action, sTypeName, blob, nFieldStart, (int)nArgs);
+
+            return attr;
+        }
+
+        public static System.Type HackLoadRuntimeType(string sTypeName)
+        {
+            System.Type t = System.Type.GetType(sTypeName, false);
+            if (t == null)
+            {
+                int nCommaPos = sTypeName.IndexOf(',');
+                if (nCommaPos >= 0)
+                {
+                    string sClassName = sTypeName.Substring(0, nCommaPos);
+                    int assyChars = -1;
+                    if (sTypeName.Length > (nCommaPos + 1))
+                    {
+                        assyChars = sTypeName.IndexOf(',', nCommaPos + 1);
+                    }
+                    if (assyChars < 0)
+                    {
+                        assyChars = sTypeName.Length;
+                    }
+                    int i = nCommaPos + 1;
+                    while (i < sTypeName.Length && sTypeName[i] == ' ')
+                        i++;
+                    if (i < sTypeName.Length)
+                    {
+                        string sAssyName = sTypeName.Substring(i, assyChars - i) + ".dll";
+                        Assembly assy = null;
+                        try
+                        {
+                            assy = Assembly.LoadFrom(sAssyName);
+                        }
+                        catch (Exception)
+                        {
+                        }
+                        if (assy != null)
+                        {
+                            t = assy.GetType(sClassName, true);
+                        }
+                    }
+                }
+                if (t == null)
+                {
+                    t = System.Type.GetType(sTypeName, true);
+                }
+            }
+            return t;
+        }
+
+        private static SecurityAttribute MakeAttributeInstance(SecurityAction action, string sTypeName, byte[] blob, int nStart, int nCount)
+        {
+            // allocate the security attribute
+            object[] oActionConstructorArg = new object[1];
+            oActionConstructorArg[0] = action;
+
+            System.Type t = HackLoadRuntimeType(sTypeName);  // adhoc method
+
+            if (t == null)
+            {
+                throw new System.Exception("couldn't find the type " + sTypeName);
+            }
+
+            SecurityAttribute attr = (SecurityAttribute)System.Activator.CreateInstance(t,
+                BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null,
+                oActionConstructorArg, null);
+            if (attr == null)
+            {
+                throw new System.Exception("couldn't create an instance of " + sTypeName);
+            }
+
+            //
+            // For each field, parse its byte-encoded form
+            //
+
+            int nPos = nStart;
+            string sEnumType = "";
+
+            bool bProperty;
+            byte bType;
+            uint nEnumNameLength;
+            uint nPropNameLength;
+
+            for (int i = 0; i < nCount; i++)
+            {
+
+                // get 1 byte description of whether this is a property or field
+                bProperty = ((blob[nPos] == 0x54) ? true : false);
+                nPos++;
+
+                // get 1 byte type
+                bType = blob[nPos];
+                nPos++;
+
+                if (bType == 0x55)
+                {
+                    nEnumNameLength = (uint)ByteArrayToLength(blob, ref nPos);
+                    sEnumType = ByteArrayToString(blob, ref nPos, nEnumNameLength);
+                }
+
+                // get length of field/property name
+                nPropNameLength = (uint)ByteArrayToLength(blob, ref nPos);
+
+                // get field/property
+                string sPropName = ByteArrayToString(blob, ref nPos, nPropNameLength);
+
+                if (bProperty)
+                {
+                    SetProperty(attr, sPropName, sEnumType, bType, blob, ref nPos);
+                }
+                else
+                {
+                    SetField(attr, sPropName, sEnumType, bType, blob, ref nPos);
+                }
+            }
+            return attr;
+        }
+
+        private static void SetField(SecurityAttribute attr,
+        string sName, string sEnumType, byte bType, byte[] blob, ref int nPos)
+        {
+            System.Console.WriteLine("todo: SetField not implemented yet");
+        }
+
+        private static void SetProperty(SecurityAttribute attr,
+        string sName, string sEnumType, byte bType, byte[] blob, ref int nPos)
+        {
+            System.Type t = attr.GetType();
+            PropertyInfo pi = t.GetProperty(sName);
+
+            if (pi == null)
+            {
+                System.Console.WriteLine("Error, couldn't find a property named '" + sName + "' on type '" + t + "'");
+                return;
+            }
+
+            // set the properties value
+            MethodInfo mi = pi.GetSetMethod();
+            object[] oArg = new object[1];
+
+            if (bType == 0x55)
+            {
+                oArg[0] = ByteArrayToEnum(sEnumType, blob, ref nPos);
+            }
+            else
+            {
+                oArg[0] = ByteArrayToObject(bType, blob, ref nPos);
+            }
+
+            mi.Invoke(attr, oArg);
+        }
+
+        public static PermissionSet AttrSetToPermissionSet(AttributeSet attrSet, Module m, SecurityAction action)
+        {
+            PermissionSet ps = new PermissionSet(PermissionState.None);
+
+            for (int i = 0; i < attrSet.Attributes.Count; i++)
+            {
+                SecurityAttribute attr = (SecurityAttribute)attrSet.Attributes[i];
+
+                if (attr is PermissionSetAttribute)
+                {
+                    ps = (PermissionSet)ps.Union(((PermissionSetAttribute)attr).CreatePermissionSet());
+                }
+                else
+                {
+                    ps.AddPermission(attr.CreatePermission());
+                }
+            }
+
+            return ps;
+        }
+    };
+}
