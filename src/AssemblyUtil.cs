@@ -664,7 +664,7 @@ public class ProgramStep
                     index_ret = 3;
                 }
                 sig = target.Sig;
-                if ((byte)sig.Elements[index_ret].Value == ElementType.Void) 
+                if ((byte)sig.Elements[index_ret].Value == ElementType.VOID) 
                 {
                     nPushes = 0;
                     return;

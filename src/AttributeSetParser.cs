@@ -266,10 +266,10 @@ namespace ManagedMD
                     if (i < sTypeName.Length)
                     {
                         string sAssyName = sTypeName.Substring(i, assyChars - i) + ".dll";
-                        Assembly assy = null;
+                        System.Reflection.Assembly assy = null;
                         try
                         {
-                            assy = Assembly.LoadFrom(sAssyName);
+                            assy = System.Reflection.Assembly.LoadFrom(sAssyName);
                         }
                         catch (Exception)
                         {

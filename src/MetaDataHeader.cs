@@ -302,7 +302,10 @@ namespace ManagedMD
         /// </summary>
         public Guid GetGuid(uint index)
         {
-            byte[] arr = GetBytes(index).ToArray();
+            // GUID indexes count 16-byte entries from 1, and 0 means no GUID.
+            if (index == 0)
+                return Guid.Empty;
+            byte[] arr = GetBytes((index - 1) * 16).ToArray();
             return new Guid(arr);
         }
 

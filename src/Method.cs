@@ -733,7 +733,7 @@ namespace ManagedMD
 
 				if (mdType != null && mdType.IsTypeDef == false)
 				{
-					mdType = mdType.ResolveReference();
+					mdType = (Type)mdType.ResolveReference();
 				}
 
 				System.Type sType;

@@ -106,13 +106,13 @@ namespace ManagedMD
 			// The fixed 24-byte table stream header: 4 + 1 + 1 + 1 + 1 + 8 + 8. Each field's
 			// offset is derived from the one before it.
 			m_Fields = new FieldInfo[7];
-			m_Fields[0] = new FieldInfo(0, "Reserved0", Type.UINT32, 1);
-			m_Fields[1] = new FieldInfo(ShiftOffset(m_Fields, i++), "MajorVersion", Type.BYTE, 1);
-			m_Fields[2] = new FieldInfo(ShiftOffset(m_Fields, i++), "MinorVersion", Type.BYTE, 1);
-			m_Fields[3] = new FieldInfo(ShiftOffset(m_Fields, i++), "HeapSizes", Type.BYTE, 1);
-			m_Fields[4] = new FieldInfo(ShiftOffset(m_Fields, i++), "Reserved1", Type.BYTE, 1);
-			m_Fields[5] = new FieldInfo(ShiftOffset(m_Fields, i++), "Valid", Type.UINT64, 1);
-			m_Fields[6] = new FieldInfo(ShiftOffset(m_Fields, i++), "Sorted", Type.UINT64, 1);
+			m_Fields[0] = new FieldInfo(0, "Reserved0", Utils.Type.UINT32, 1);
+			m_Fields[1] = new FieldInfo(ShiftOffset(m_Fields, i++), "MajorVersion", Utils.Type.BYTE, 1);
+			m_Fields[2] = new FieldInfo(ShiftOffset(m_Fields, i++), "MinorVersion", Utils.Type.BYTE, 1);
+			m_Fields[3] = new FieldInfo(ShiftOffset(m_Fields, i++), "HeapSizes", Utils.Type.BYTE, 1);
+			m_Fields[4] = new FieldInfo(ShiftOffset(m_Fields, i++), "Reserved1", Utils.Type.BYTE, 1);
+			m_Fields[5] = new FieldInfo(ShiftOffset(m_Fields, i++), "Valid", Utils.Type.UINT64, 1);
+			m_Fields[6] = new FieldInfo(ShiftOffset(m_Fields, i++), "Sorted", Utils.Type.UINT64, 1);
 		}
 
 		public enum Fields
@@ -375,7 +375,7 @@ namespace ManagedMD
 		/// <returns>The size of the requested table (or 0 if empty)</returns>
 		public uint GetTableLength(TableType table)
 		{
-			return m_auiTableLens[(int)table];
+			return (int)table < m_auiTableLens.Length ? m_auiTableLens[(int)table] : 0;
 		}
 
 		/// <summary>

@@ -1,5 +1,5 @@
 using System;
-using ManagedMD.Header;
+using FieldInfo = ManagedMD.Utils.Header.FieldInfo;
 
 namespace ManagedMD.Utils
 {
