@@ -261,7 +261,8 @@ namespace ManagedMD
                 // Blobs, UserStrings
                 int length = DecodeBlobLen(ref sp);
                 CheckLength(sp, length);
-                byte[] arr = sp.GetBytes(length);
+                // A user string ends with one extra byte after its UTF-16 characters.
+                byte[] arr = sp.GetBytes(length & ~1);
                 return System.Text.Encoding.Unicode.GetString(arr);
             }
             else

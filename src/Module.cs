@@ -367,9 +367,10 @@ namespace ManagedMD
 					else
 						throw new System.Exception("Unknown Implementation field in ManifestResource table");
 					
-					// Each resource starts with a 4-byte length prefix, which is skipped so the
-					// stream begins at the data.
-					stream += 4;	// skip length
+					// A resource kept in this image or in another assembly starts with a 4-byte length
+					// prefix, which is skipped so the stream begins at the data; a linked file has none.
+					if ((implementation & 0x00ffffff) == 0 || (implementation >> 24) == (uint) TableType.AssemblyRef)
+						stream += 4;	// skip length
 					
 					Resource r = new Resource((string) o[2], (uint) o[1], stream.GetStream());
 					arr.Add(r);
