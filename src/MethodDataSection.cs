@@ -123,7 +123,7 @@ namespace ManagedMD {
             m_Fields[3] = new FieldInfo(ShiftOffset(m_Fields, offset++), "HandlerOffset",Utils.Type.UINT16, 1);
             m_Fields[4] = new FieldInfo(ShiftOffset(m_Fields, offset++), "HandlerLength",Utils.Type.BYTE,   1);
             m_Fields[5] = new FieldInfo(ShiftOffset(m_Fields, offset++), "ClassToken",   Utils.Type.UINT32, 1);
-            m_Fields[6] = new FieldInfo(ShiftOffset(m_Fields, offset++), "FilterOffset", Utils.Type.UINT32, 1);
+            m_Fields[6] = new FieldInfo(m_Fields[5].Offset,             "FilterOffset", Utils.Type.UINT32, 1);
         }
         public TinyExceptionClause(SafePointer sp) : base(sp) { }
         protected override FieldInfo[] GetFields() {
@@ -144,7 +144,8 @@ namespace ManagedMD {
     }
 
     /// <summary>
-    /// Fat clause: seven 4-byte fields, 24 bytes in all per clause.
+    /// Fat clause: six 4-byte slots, 24 bytes in all per clause; ClassToken and FilterOffset share
+    /// the last one, as in the small clause.
     /// </summary>
     public class FatExceptionClause : Header {
         static FieldInfo[] m_Fields;
@@ -158,7 +159,7 @@ namespace ManagedMD {
             m_Fields[3] = new FieldInfo(ShiftOffset(m_Fields, offset++), "HandlerOffset",Utils.Type.UINT32, 1);
             m_Fields[4] = new FieldInfo(ShiftOffset(m_Fields, offset++), "HandlerLength",Utils.Type.UINT32, 1);
             m_Fields[5] = new FieldInfo(ShiftOffset(m_Fields, offset++), "ClassToken",   Utils.Type.UINT32, 1);
-            m_Fields[6] = new FieldInfo(ShiftOffset(m_Fields, offset++), "FilterOffset", Utils.Type.UINT32, 1);
+            m_Fields[6] = new FieldInfo(m_Fields[5].Offset,             "FilterOffset", Utils.Type.UINT32, 1);
         }
         public FatExceptionClause(SafePointer sp) : base(sp) { }
         protected override FieldInfo[] GetFields() {

@@ -432,33 +432,9 @@ namespace ManagedMD
 
         private void DecodeTypeSpec(ref SafePointer sp, ArrayList al)
         {
-            byte flags = (byte) sp++;
-            al.Add(new Element(Element.ElementKind.Flags, flags));
-
-            byte first = (byte) sp++;
-            switch(first)
-            {
-                case ElementType.PTR:
-                    DecodeCustomMod(ref sp, al);
-                    // 0x01 is ElementType.VOID, so a void pointer ends here with nothing left to
-                    // decode.
-                    if((byte)sp==0x01)
-                        al.Add(new Element(Element.ElementKind.ElementType, (byte) sp++));
-                    else
-                        DecodeType(ref sp, al);
-                    break;
-                case ElementType.FNPTR:
-                    DecodeMethod(ref sp, al);
-                    break;
-                case ElementType.ARRAY:
-                    DecodeType(ref sp, al);
-                    DecodeArrayShape(ref sp, al);
-                    break;
-                case ElementType.SZARRAY:
-                    DecodeCustomMod(ref sp, al);
-                    DecodeType(ref sp, al);
-                    break;
-            }
+            // A TypeSpec blob has no flags byte: it is one type (PTR, FNPTR, ARRAY, SZARRAY or
+            // GENERICINST), whose element type comes first in Elements.
+            DecodeType(ref sp, al);
         }
 
         private void DecodeMethod(ref SafePointer sp, ArrayList al)

@@ -335,8 +335,7 @@ namespace ManagedMD
 						aColumn = new Column[] { new Column("Number", ColumnType.TwoBytes),
 												 new Column("Flags", ColumnType.TwoBytes),
 												 new Column("Owner", CodedIndex.TypeOrMethodDef),
-												 new Column("Name", ColumnType.IndexString),
-												 new Column("Kind", CodedIndex.TypeDefOrRef)};
+												 new Column("Name", ColumnType.IndexString)};
 					if(i == TableType.GenericParamConstraint)
 						aColumn = new Column[] { new Column("Owner", TableType.GenericParam),
 												 new Column("Constraint", CodedIndex.TypeDefOrRef)};

@@ -68,6 +68,14 @@ namespace Fixture
 
 		public static int UseEcho() { return Echo<int>(42); }
 
+		public static int Generic()
+		{
+			List<int> list = new List<int>();
+			list.Add(1);
+			int[,] grid = new int[2, 3];
+			return list.Count + grid.Length + Echo<string>("x").Length + typeof(Circle[]).Name.Length;
+		}
+
 		public static string Greet(string who, int times) { return who + times; }
 
 		public static void CallGreet() { Greet("world", 3); }
@@ -99,7 +107,8 @@ namespace Fixture
 		{
 			double d = 2.5;
 			long l = 0x123456789AL;
-			return l + d * f * 1.5f;
+			float g = 1.5f * f;
+			return l + d * g;
 		}
 
 		public static int Guarded(int x)
