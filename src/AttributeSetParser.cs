@@ -359,7 +359,29 @@ namespace ManagedMD
         private static void SetField(SecurityAttribute attr,
         string sName, string sEnumType, byte bType, byte[] blob, ref int nPos)
         {
-            System.Console.WriteLine("todo: SetField not implemented yet");
+            System.Type t = attr.GetType();
+            FieldInfo fi = t.GetField(sName);
+
+            // read the value first, so that the arguments after it are read from the right place
+            object oValue;
+
+            if (bType == 0x55)
+            {
+                oValue = ByteArrayToEnum(sEnumType, blob, ref nPos);
+            }
+            else
+            {
+                oValue = ByteArrayToObject(bType, blob, ref nPos);
+            }
+
+            if (fi == null)
+            {
+                System.Console.WriteLine("Error, couldn't find a field named '" + sName + "' on type '" + t + "'");
+                return;
+            }
+
+            // set the field's value
+            fi.SetValue(attr, oValue);
         }
 
         private static void SetProperty(SecurityAttribute attr,

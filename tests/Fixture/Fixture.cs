@@ -62,6 +62,17 @@ namespace Fixture
 		public void Everything() { }
 	}
 
+	[AttributeUsage(AttributeTargets.All)]
+	public sealed class NotePermissionAttribute : CodeAccessSecurityAttribute
+	{
+		public string Note;
+		public SecurityPermissionFlag Flags;
+
+		public NotePermissionAttribute(SecurityAction action) : base(action) { }
+
+		public override IPermission CreatePermission() { return new SecurityPermission(Flags); }
+	}
+
 	public static class Calls
 	{
 		public static T Echo<T>(T value) { return value; }
