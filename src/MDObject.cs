@@ -121,8 +121,9 @@ namespace ManagedMD
 						return this;
 					}
 					Assembly mAssembly = (Module.m_Assembly.m_Application.FindAssembly( aname ));
+					// An assembly that cannot be found leaves a MethodSpec at its underlying method.
 					if( mAssembly == null )
-						return this;
+						return ( 0 != uMethodSpec && (this as Method) != null && (this as Method).IsMethodSpec) ? new Method( Module, uMethodSpec ) : this;
 					if( this is Method )
 					{
 						Method m = null;

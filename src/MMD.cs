@@ -86,7 +86,8 @@ namespace ManagedMD
 		public Application(Assembly assem, bool addReferenced) : this(assem)
 		{
 			// Each reference is searched for or loaded once, and only direct references of this
-			// assembly are followed, not references of references.
+			// assembly are followed, not references of references. They are looked for beside it.
+			PathList.Add(Path.GetDirectoryName(assem.ManifestModule.Path));
 			if (addReferenced)
 				foreach (AssemblyName an in assem.ReferencedAssemblies)
 					FindAssembly(an);
@@ -309,6 +310,28 @@ namespace ManagedMD
 					if (baseT.m_alDescendants==null)
 						baseT.m_alDescendants=new ArrayList();
 					baseT.m_alDescendants.Add(currType);
+				}
+			}
+		}
+
+		// Each method keeps list of its callees; we record each call site
+		// on its target as well:
+		/// <summary>
+		/// Builds the call graph, so that Method.Callers lists the call sites of each method.
+		/// </summary>
+		public void BuildCallGraph()
+		{
+			foreach (Method currMethod in Methods)
+			{
+				foreach (CallSite site in currMethod.Callees)
+				{
+					Method target=site.Target;
+					if (target!=null)
+					{
+						if (target.m_alCallers==null)
+							target.m_alCallers=new ArrayList();
+						target.m_alCallers.Add(site);
+					}
 				}
 			}
 		}

@@ -473,8 +473,8 @@ namespace ManagedMD
 		{
 			get
 			{
-				// m_alCallers stays null until other methods record calls into this one. Until
-				// then the result is an empty array.
+				// m_alCallers stays null until Application.BuildCallGraph records calls into this
+				// one. Until then the result is an empty array.
 				if (m_alCallers == null)
 					return new CallSite[0];
 				
