@@ -59,6 +59,7 @@ namespace ManagedMD.Tests
 			Module corlib = new Module(Files.Corlib);
 			Assert.False(corlib.MainStream.bStringsHeapShort);
 			Assert.False(corlib.MainStream.bBlobHeapShort);
+			Assert.Equal(4u, corlib.MainStream.GetCodedIndexSize(CodedIndex.HasCustomAttribute));
 			Type obj = corlib.FindType("System", "Object");
 			Assert.Contains(obj.Methods, m => m.Name == "ToString");
 			Assert.Contains(corlib.FindType("System", "String").Fields, f => f.Name == "Empty");
