@@ -41,7 +41,7 @@ namespace ManagedMD {
     /// Opcodes by their slot in ILOperations.Operations: the opcode byte, or 0x100 plus the
     /// second byte after 0xFE.
     /// </summary>
-    public enum ILOpCodes : short {
+    public enum ILOpCodes {
         CEE_LDARG_0 = 0x2,
         CEE_LDARG_1 = 0x3,
         CEE_LDARG_2 = 0x4,
