@@ -38,7 +38,7 @@ public class StackElement {
         Kind       = 70;
         ValueKnown = false;
         Type       = null;
-        Val = null;
+        m_value    = null;
     }
 
     public StackElement(byte kind, Type type)
@@ -65,9 +65,9 @@ public class StackElement {
             return s_unknown;
         StackElement copy = new StackElement();
         copy.Kind       = Kind;
-        copy.ValueKnown = ValueKnown;
         copy.Type       = Type;
         copy.Val        = Val;
+        copy.ValueKnown = ValueKnown;
         return copy;
     }
     
@@ -147,6 +147,9 @@ public class PossibleStack
     // null.
     public Method CallTarget; 
 
+    // Set by newobj, which creates |this| rather than popping it.
+    public bool NewObj;
+
     public PossibleStack() 
     {
     }
@@ -201,7 +204,7 @@ public class PossibleStack
         // An instance method needs one extra slot for |this|. Example: two declared arguments give
         // argcount 3.
         uint argcount = (uint)CallTarget.Sig.ArgCount;
-        if (!CallTarget.IsStatic()) 
+        if (!CallTarget.IsStatic() && !NewObj) 
             argcount += 1u; // add |this| pointer to the argcount
         
         // we pop the stack, so we clone argcount items
@@ -639,6 +642,9 @@ public class ProgramStep
             } else {
                 nPops = (int)sig.Pops;
             }
+            // calli pops the function pointer after the arguments
+            if (Operation.OpCode == ILOpCodes.CEE_CALLI)
+                nPops += 1;
         }
 
         switch (Operation.OpCode) {

@@ -31,8 +31,11 @@ namespace ManagedMD
 		{
 			get
 			{
-				// Static targets have no receiver; otherwise the receiver is argument 0, and null
-				// is returned when no arguments were recovered.
+				// newobj's receiver is the type it constructs. Static targets have no receiver;
+				// otherwise the receiver is argument 0, and null is returned when no arguments
+				// were recovered.
+				if( m_PossibleStack.NewObj )
+					return Target.Type;
 				if( Target.IsStatic() )
 					return null;
 				if( Args.Length < 1 )

@@ -57,7 +57,7 @@ namespace ManagedMD
         /// past the last entry throws on lookup.
         /// </summary>
         public static readonly string[] Names = new string[]{"end","void", "bool", "char", "sbyte", "byte", "short", "ushort", "int", "uint",
-                                                            "in64", "uint64", "float", "double", "string", "*", "&", "struct", "class", "!",
+                                                            "int64", "uint64", "float", "double", "string", "*", "&", "struct", "class", "!",
                                                             "[...]", "genericinst", "typedbyref", "<unassigned>", "intptr", "uintptr", "<unassigned>", "*()", "object", "[]",
                                                             "!!", "MOD_REQD", "MOD_OPT", "internal", "", "", "", "", "", "",
                                                             "", "", "", "", "", "", "", "", "", "",

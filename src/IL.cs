@@ -720,6 +720,7 @@ namespace ManagedMD
 
 					// Callee's name:
 					instrStack.CallTarget=ResolveCallTarget(CurrentStep, args);
+					instrStack.NewObj=true;
 
 					object retVal=null;
 					bool bIsRetVal=false;

@@ -66,7 +66,7 @@ namespace ManagedMD
 				new ILOperation("CEE_POP", "pop", new byte[]{ILOpTypes.Var}, null, OperandParams.InlineNone, 1, 38, ControlFlow.NEXT), 
 				new ILOperation("CEE_JMP", "jmp", null, null,OperandParams.InlineMethod, 1, 39, ControlFlow.CALL), 
 				new ILOperation("CEE_CALL", "call", new byte[]{19}, new byte[]{19},OperandParams.InlineMethod, 1, 40, ControlFlow.CALL), 
-				new ILOperation("CEE_CALLI", "calli", new byte[]{19}, new byte[]{19},OperandParams.InlineSig, 1, 41, ControlFlow.CALL), 
+				new ILOperation("CEE_CALLI", "calli", new byte[]{ILOpTypes.I, 19}, new byte[]{19},OperandParams.InlineSig, 1, 41, ControlFlow.CALL), 
 				new ILOperation("CEE_RET", "ret", new byte[]{19}, null, OperandParams.InlineNone, 1, 42, ControlFlow.RETURN), 
 				new ILOperation("CEE_BR_S", "br.s", null, null, OperandParams.ShortInlineBrTarget, 1, 43, ControlFlow.BRANCH), 
 				new ILOperation("CEE_BRFALSE_S", "brfalse.s", new byte[]{ILOpTypes.Var}, null, OperandParams.ShortInlineBrTarget, 1, 44, ControlFlow.COND_BRANCH), 

@@ -272,7 +272,7 @@ namespace ManagedMD
 						else
 							mdParam = 0;
 							
-						m_aParams[start] = new Param(m_Module, mdParam, j, this);
+						m_aParams[start] = new Param(m_Module, mdParam, (ushort)(j + 1), this);
 					}
 				}
 

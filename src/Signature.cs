@@ -262,16 +262,16 @@ namespace ManagedMD
                         break;
                     case Element.ElementKind.ParamStart:
                         // Only the outermost list (depth 1) receives the name. first is cleared
-                        // only for "()", so later ParamStarts inside it do not reopen anything.
+                        // once a list is opened, so later ParamStarts inside it do not reopen it.
                         if(first)
                         {
                             if(nest.Count == 1)
                                 s.Append(name);
+                            first = false;
                             switch((int)bracket.Peek())
                             {
                                 case 0:
                                     s.Append("(");
-                                    first = false;
                                     break;
                                 case 1:
                                     s.Append("<");
@@ -585,13 +585,13 @@ namespace ManagedMD
             uint rank = Uncompress(ref sp);
             uint sizeCount = Uncompress(ref sp);
             al.Add(new Element(Element.ElementKind.Const, rank));
-            al.Add(new Element(Element.ElementKind.Count, sizeCount));
+            al.Add(new Element(Element.ElementKind.Const, sizeCount));
             for(uint i = 0; i<sizeCount; ++i)
             {
                 al.Add(new Element(Element.ElementKind.Const, Uncompress(ref sp)));
             }
             uint loBoundCount = Uncompress(ref sp);
-            al.Add(new Element(Element.ElementKind.Count, loBoundCount));
+            al.Add(new Element(Element.ElementKind.Const, loBoundCount));
             for(uint i = 0; i<loBoundCount; ++i)
             {
                 al.Add(new Element(Element.ElementKind.Const, Uncompress(ref sp)));

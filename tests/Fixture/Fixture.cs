@@ -167,7 +167,15 @@ namespace Fixture
 
 		public static int Count(int x) { return x + 1; }
 
+		public static int Twice(int n) { return Count(Count(n * 2)); }
+
 		public static void Swap(ref int a, out string b) { b = a.ToString(); }
+
+		public static void TakeList(List<int> l, string s) { }
+
+		public static void TakeGrid(int[,] g, string s) { }
+
+		public static void Long(long v) { }
 
 		[Obsolete("old")]
 		public static void Old() { }

@@ -52,6 +52,8 @@ namespace ManagedMD.Tests
 		{
 			CallSite[] calls = M("Calls", "Virtual").Callees;
 			Assert.Same(M("Circle", ".ctor"), calls[0].Target);
+			Assert.Equal(2.0, calls[0].Args.Single().Val);
+			Assert.Equal("Fixture.Circle", calls[0].ThisType.ToString());
 			Assert.Same(M("Circle", "Describe"), calls[1].Target);
 			Assert.Equal("Fixture.Circle", calls[1].ThisType.ToString());
 		}
@@ -78,6 +80,14 @@ namespace ManagedMD.Tests
 			depth = 0; count = 0;
 			pop.GetInstructionStats(ref depth, ref count, out pops, out pushes);
 			Assert.Equal(1, depth);
+
+			Method calli = new Module(Files.Ilasm("CallI",
+				".class public C extends [mscorlib]System.Object { .method public static int32 CallI(native int fp) { ldc.i4.1 ldarg.0 calli int32(int32) ret } }")).FindType("", "C").Methods.Single();
+			ProgramStep calliStep = calli.Steps.Single(s => s.Operation.OpCode == ILOpCodes.CEE_CALLI);
+			depth = 0; count = 0;
+			calliStep.GetInstructionStats(ref depth, ref count, out pops, out pushes);
+			Assert.Equal(2, pops);
+			Assert.Equal(1, ((PossibleStack)calli.Steps.Last().Stacks[0]).Count);
 		}
 
 		[Fact]
@@ -105,6 +115,9 @@ namespace ManagedMD.Tests
 				FileIOPermission perm = Assert.IsType<FileIOPermission>(demand.Args[0].Val);
 				Assert.Equal(new[] { "/tmp/fixture-read" }, perm.GetPathList(FileIOPermissionAccess.Read));
 				Assert.Equal("System.Security.Permissions.FileIOPermission", demand.ThisType.ToString());
+
+				Method twice = ((Assembly)app.FrontAssemblies[0]).FindType("Fixture", "Calls").Methods.First(m => m.Name == "Twice");
+				Assert.All(twice.Callees, c => Assert.False(c.Args.Single().ValueKnown));
 			}
 			finally
 			{

@@ -23,6 +23,15 @@ namespace ManagedMD.Tests
 			return dir;
 		}
 
+		public static string Ilasm(string name, string source)
+		{
+			string dir = Temp(name);
+			File.WriteAllText(Path.Combine(dir, name + ".il"),
+				".assembly extern mscorlib { .publickeytoken = (B7 7A 5C 56 19 34 E0 89) .ver 4:0:0:0 }\n.assembly " + name + " { }\n" + source);
+			Run(dir, "ilasm", "/dll /out:" + name + ".dll " + name + ".il");
+			return Path.Combine(dir, name + ".dll");
+		}
+
 		public static void Run(string dir, string tool, string args)
 		{
 			ProcessStartInfo psi = new ProcessStartInfo(tool, args);

@@ -59,6 +59,9 @@ namespace ManagedMD.Tests
 			Assert.Equal("instance double Area() ", M(T("Fixture", "Circle"), "Area").Signature);
 			Assert.Equal(" <1> !!0 Echo(!!0) ", M(calls, "Echo").Signature);
 			Assert.Equal("void Swap(& int , & string ) ", M(calls, "Swap").Signature);
+			Assert.Equal("void TakeList(class List`1 <int > , string ) ", M(calls, "TakeList").Signature);
+			Assert.Equal("void TakeGrid([...] int 20200, string ) ", M(calls, "TakeGrid").Signature);
+			Assert.Equal("void Long(int64 ) ", M(calls, "Long").Signature);
 			Assert.Equal("Fixture.Calls string Greet(string , int ) ", M(calls, "Greet").ToString());
 
 			Method greet = M(calls, "Greet");
@@ -70,6 +73,10 @@ namespace ManagedMD.Tests
 			Assert.Equal(2u, greet.Sig.ArgCount);
 			Assert.Equal(2u, greet.Sig.Pops);
 			Assert.Equal("string Greet(string , int ) ", greet.Sig.ToString("Greet"));
+
+			Method noNames = new Module(Files.Ilasm("NoNames",
+				".class public C extends [mscorlib]System.Object { .method public static void NoNames(int64, string) { ret } }")).FindType("", "C").Methods.Single();
+			Assert.Equal(new[] { ElementType.I8, ElementType.STRING }, noNames.Params.Select(p => p.ElementType).ToArray());
 
 			Method ctor = T("Fixture", "Circle").Constructors[0];
 			Assert.True(ctor.IsSpecialName());
