@@ -285,9 +285,17 @@ namespace ManagedMD
 			}
 		}
 
-		internal SafePointer getResource( uint offset )
+		internal SafePointer getResource( string name )
 		{
-			return m_ManifestModule.getResource( offset );
+			// The manifest row of that name gives the resource's offset in this assembly
+			Table t = m_ManifestModule.GetTable( TableType.ManifestResource );
+			for( uint i = 1; i <= t.Length; ++i )
+			{
+				object[] o = t.ReadRecord( i );
+				if( (string) o[2] == name )
+					return m_ManifestModule.getResource( (uint) o[0] );
+			}
+			throw new Exception( "No resource " + name + " in " + Name );
 		}
 
 	}
@@ -369,8 +377,7 @@ namespace ManagedMD
 			sb.Append( ", Version=" );
 			sb.Append( Version );
 			sb.Append( ", Culture=" );
-			// Culture is always written as neutral, whatever the Culture field holds.
-			sb.Append( "neutral" );
+			sb.Append( Culture == null || Culture.Length == 0 ? "neutral" : Culture );
 			string sPublicKeyToken = PublicKeyToken.ToString().Replace( "-", "");
 			if( sPublicKeyToken.Length > 0)
 			{

@@ -128,10 +128,10 @@ namespace ManagedMD
                     return (ulong)ByteArrayToUInt64(blob, ref nPos);
 
                 case 12:
-                    return (float)0;
+                    return BitConverter.ToSingle(BitConverter.GetBytes(ByteArrayToUInt(blob, ref nPos)), 0);
 
                 case 13:
-                    return (double)0;
+                    return BitConverter.Int64BitsToDouble((long)ByteArrayToUInt64(blob, ref nPos));
 
                 case 14:
                     if (blob[nPos] == 0xFF)

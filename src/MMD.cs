@@ -304,6 +304,8 @@ namespace ManagedMD
 		{
 			foreach (Type currType in Types)
 			{
+				if (currType.m_alDescendants==null)
+					currType.m_alDescendants=new ArrayList();
 				Type baseT=currType.BaseType;
 				if (baseT!=null)
 				{

@@ -343,7 +343,7 @@ namespace ManagedMD
 						object[] ar = atable.ReadRecord((implementation & 0x00ffffff));
 						AssemblyName an = AssemblyName.FromRawRecord(ar);
 						ManagedMD.Assembly a = m_Assembly.m_Application.FindAssembly(an);
-						stream = a.getResource(offset);
+						stream = a.getResource((string) o[2]);
 					}
 					else if ((implementation >> 24) == (uint) TableType.File)
 					{

@@ -60,6 +60,9 @@ namespace Fixture
 
 		[PermissionSet(SecurityAction.Demand, Unrestricted = true)]
 		public void Everything() { }
+
+		[NotePermission(SecurityAction.Demand, Weight = 2.5, Level = 9)]
+		public void Weighted() { }
 	}
 
 	[AttributeUsage(AttributeTargets.All)]
@@ -67,6 +70,8 @@ namespace Fixture
 	{
 		public string Note;
 		public SecurityPermissionFlag Flags;
+		public double Weight { get; set; }
+		public int Level { get; set; }
 
 		public NotePermissionAttribute(SecurityAction action) : base(action) { }
 

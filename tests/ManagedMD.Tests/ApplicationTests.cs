@@ -85,6 +85,7 @@ namespace ManagedMD.Tests
 			Assert.Throws<Exception>(() => shape.Descendants);
 			app.BuildInheritanceGraph();
 			Assert.Equal(new[] { "Circle", "Square" }, shape.Descendants.Select(t => t.Name).OrderBy(n => n).ToArray());
+			Assert.Empty(app.Types.Cast<Type>().Single(t => t.Name == "Square").Descendants);
 		}
 
 		[Fact]

@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection.Metadata;
+using System.Reflection.Metadata.Ecma335;
+using System.Reflection.PortableExecutable;
 using Xunit;
 
 namespace ManagedMD.Tests
@@ -83,6 +86,40 @@ namespace ManagedMD.Tests
 			Resource linked = resources.Single(r => r.Name == "Linked.txt");
 			Assert.Equal("EMBEDDED", Read(embedded.Stream, 8));
 			Assert.Equal("LINKED", Read(linked.Stream, 6));
+		}
+
+		// Mono's mcs and ilasm write no resource row that points at an AssemblyRef, so this
+		// assembly is written with System.Reflection.Metadata.
+		static void WriteForwarder(string path)
+		{
+			MetadataBuilder mb = new MetadataBuilder();
+			mb.AddModule(0, mb.GetOrAddString("Fwd.dll"), mb.GetOrAddGuid(Guid.NewGuid()), default(GuidHandle), default(GuidHandle));
+			mb.AddAssembly(mb.GetOrAddString("Fwd"), new Version(9, 8, 7, 6), mb.GetOrAddString("fr"), default(BlobHandle), 0, System.Reflection.AssemblyHashAlgorithm.Sha1);
+			AssemblyReferenceHandle holder = mb.AddAssemblyReference(mb.GetOrAddString("Holder"), new Version(0, 0, 0, 0), default(StringHandle), default(BlobHandle), 0, default(BlobHandle));
+			mb.AddManifestResource(System.Reflection.ManifestResourceAttributes.Public, mb.GetOrAddString("First.txt"), holder, 0);
+			mb.AddManifestResource(System.Reflection.ManifestResourceAttributes.Public, mb.GetOrAddString("Second.txt"), holder, 0);
+			mb.AddTypeDefinition(0, default(StringHandle), mb.GetOrAddString("<Module>"), default(EntityHandle), MetadataTokens.FieldDefinitionHandle(1), MetadataTokens.MethodDefinitionHandle(1));
+			BlobBuilder image = new BlobBuilder();
+			new ManagedPEBuilder(PEHeaderBuilder.CreateLibraryHeader(), new MetadataRootBuilder(mb), new BlobBuilder()).Serialize(image);
+			File.WriteAllBytes(path, image.ToArray());
+		}
+
+		[Fact]
+		public void ReadsResourcesHeldByAnotherAssembly()
+		{
+			string dir = Files.Temp("forward");
+			File.WriteAllText(Path.Combine(dir, "First.txt"), "FIRST");
+			File.WriteAllText(Path.Combine(dir, "Second.txt"), "SECOND");
+			File.WriteAllText(Path.Combine(dir, "h.cs"), "public class H { }");
+			Files.Run(dir, "mcs", "-target:library -resource:First.txt -resource:Second.txt -out:Holder.dll h.cs");
+			WriteForwarder(Path.Combine(dir, "Fwd.dll"));
+
+			Application app = new Application(Path.Combine(dir, "Fwd.dll"), false);
+			Assembly fwd = (Assembly)app.FrontAssemblies[0];
+			Assert.Equal("Fwd, Version=9.8.7.6, Culture=fr", fwd.FullName.ToString());
+			Resource[] resources = fwd.ManifestModule.Resources;
+			Assert.Equal("FIRST", Read(resources.Single(r => r.Name == "First.txt").Stream, 5));
+			Assert.Equal("SECOND", Read(resources.Single(r => r.Name == "Second.txt").Stream, 6));
 		}
 	}
 }

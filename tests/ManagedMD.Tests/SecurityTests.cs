@@ -60,6 +60,9 @@ namespace ManagedMD.Tests
 			Assert.Contains("Write=\"/tmp/fixture-write\"", link.GetXml(Fixture.ManifestModule));
 			PermissionSet everything = (PermissionSet)methods.First(m => m.Name == "Everything").DeclSecurity.Single().GetPermSetOrCollection(Fixture.ManifestModule);
 			Assert.True(everything.IsUnrestricted());
+			Fixture.NotePermissionAttribute weighted = (Fixture.NotePermissionAttribute)methods.First(m => m.Name == "Weighted").DeclSecurity.Single().GetAttributeSet(Fixture.ManifestModule).Attributes[0];
+			Assert.Equal(2.5, weighted.Weight);
+			Assert.Equal(9, weighted.Level);
 			Assert.Empty(methods.First(m => m.Name == ".ctor").DeclSecurity);
 			Assert.Empty(T("Circle").DeclSecurity);
 		}
