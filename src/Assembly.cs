@@ -377,7 +377,7 @@ namespace ManagedMD
 			sb.Append( ", Version=" );
 			sb.Append( Version );
 			sb.Append( ", Culture=" );
-			sb.Append( Culture == null || Culture.Length == 0 ? "neutral" : Culture );
+			sb.Append( Culture.Length > 0 ? Culture : "neutral" );
 			string sPublicKeyToken = PublicKeyToken.ToString().Replace( "-", "");
 			if( sPublicKeyToken.Length > 0)
 			{

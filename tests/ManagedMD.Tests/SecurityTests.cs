@@ -73,13 +73,8 @@ namespace ManagedMD.Tests
 			string xml = "<PermissionSet class=\"System.Security.PermissionSet\" version=\"1\"><IPermission class=\""
 				+ typeof(FileIOPermission).AssemblyQualifiedName + "\" version=\"1\" Read=\"/tmp/old\"/></PermissionSet>";
 			string bytes = BitConverter.ToString(Encoding.Unicode.GetBytes(xml)).Replace("-", " ");
-			string dir = Files.Temp("xml");
-			File.WriteAllText(Path.Combine(dir, "old.il"),
-				".assembly extern mscorlib { .publickeytoken = (B7 7A 5C 56 19 34 E0 89) .ver 4:0:0:0 }\n"
-				+ ".assembly Old { .ver 1:0:0:0 }\n"
-				+ ".class public Old extends [mscorlib]System.Object { .permissionset demand = (" + bytes + ") }\n");
-			Files.Run(dir, "ilasm", "/dll /out:Old.dll old.il");
-			Module old = new Module(Path.Combine(dir, "Old.dll"));
+			Module old = new Module(Files.Ilasm("Old",
+				".class public Old extends [mscorlib]System.Object { .permissionset demand = (" + bytes + ") }"));
 
 			DeclaredSecurityAction demand = old.FindType("", "Old").DeclSecurity.Single();
 			Assert.Null(demand.GetAttributeSet(old));
