@@ -52,7 +52,7 @@ namespace ManagedMD
 			TableType type;
 			// Each pass follows column 0 of the current record one hop outward until a definition,
 			// a module or an assembly is reached; any other table ends the walk returning this
-			// object unchanged.
+			// object unchanged, or a MethodSpec's underlying method.
 			while( true )
 			{
 				type = (TableType)(uThisToken>>24);
@@ -152,6 +152,10 @@ namespace ManagedMD
 				}
 				break;
 				default:
+					// A walk that ends in this module leaves a MethodSpec at the method it
+					// instantiates, which holds the signature.
+					if( 0 != uMethodSpec && (this as Method) != null && (this as Method).IsMethodSpec)
+						return new Method( Module, uMethodSpec );
 					return this;
 				}
 			}

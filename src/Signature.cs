@@ -182,14 +182,16 @@ namespace ManagedMD
         /// <summary>
         /// Renders the signature as a declaration with name placed before the outer parameter list.
         /// nest holds the remaining item count of each open list, and bracket holds that list's
-        /// delimiter: 0 for "()", 1 for "&lt;&gt;", 2 for "[]". The two stacks are pushed together
-        /// and popped together when a list closes.
+        /// delimiter: 0 for "()", 1 for "&lt;&gt;", 2 for "[]", and opened holds the first flag of
+        /// the list around it. The three stacks are pushed together and popped together when a
+        /// list closes.
         /// </summary>
         public string ToString(string name)
         {
             System.Text.StringBuilder s = new System.Text.StringBuilder();
             Stack nest = new Stack();
             Stack bracket = new Stack();
+            Stack opened = new Stack();
 
             bool first = false;
             bool firstArg = true;
@@ -239,6 +241,7 @@ namespace ManagedMD
                             }
                             else
                                 bracket.Push(0);
+                            opened.Push(first);
                             first = true;
                         }
                         break;
@@ -261,8 +264,10 @@ namespace ManagedMD
                         s.Append(" ");
                         break;
                     case Element.ElementKind.ParamStart:
-                        // Only the outermost list (depth 1) receives the name. first is cleared
-                        // once a list is opened, so later ParamStarts inside it do not reopen it.
+                        // Only the outermost list (depth 1) receives the name. first tells whether
+                        // the innermost open list is still unopened; it is cleared once that list
+                        // opens, and restored from opened when an inner list closes, so a return
+                        // type's type arguments leave the parameter list unopened.
                         if(first)
                         {
                             if(nest.Count == 1)
@@ -293,6 +298,7 @@ namespace ManagedMD
                             if(i<=0)
                             {
                                 int x = (int) bracket.Pop();
+                                first = (bool) opened.Pop();
                                 switch(x)
                                 {
                                     case 0:

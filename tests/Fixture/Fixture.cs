@@ -180,6 +180,10 @@ namespace Fixture
 
 		public static void TakeGrid(int[,] g, string s) { }
 
+		public static List<string> Names(List<int> l) { return l.ConvertAll<string>(Str); }
+
+		public static string Str(int i) { return i.ToString(); }
+
 		public static void Long(long v) { }
 
 		[Obsolete("old")]

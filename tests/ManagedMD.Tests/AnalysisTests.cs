@@ -33,6 +33,10 @@ namespace ManagedMD.Tests
 
 			StackElement[] echoArgs = M("Calls", "UseEcho").Callees.Single().Args;
 			Assert.Equal((sbyte)42, echoArgs.Single().Val);
+
+			CallSite[] names = M("Calls", "Names").Callees;
+			Assert.Same(M("Calls", "Str"), names[0].Target);
+			Assert.Equal("instance  <1> class List`1 <!!0> ConvertAll(class Converter`2 <!0, !!0> ) ", names.Last().Target.Signature);
 		}
 
 		[Fact]

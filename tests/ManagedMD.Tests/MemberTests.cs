@@ -61,6 +61,7 @@ namespace ManagedMD.Tests
 			Assert.Equal("void Swap(& int , & string ) ", M(calls, "Swap").Signature);
 			Assert.Equal("void TakeList(class List`1 <int > , string ) ", M(calls, "TakeList").Signature);
 			Assert.Equal("void TakeGrid([...] int 20200, string ) ", M(calls, "TakeGrid").Signature);
+			Assert.Equal("class List`1 <string > Names(class List`1 <int > ) ", M(calls, "Names").Signature);
 			Assert.Equal("void Long(int64 ) ", M(calls, "Long").Signature);
 			Assert.Equal("Fixture.Calls string Greet(string , int ) ", M(calls, "Greet").ToString());
 
