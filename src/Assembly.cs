@@ -328,11 +328,12 @@ namespace ManagedMD
 			AssemblyName an = new AssemblyName();
 			an.m_publicKeyToken = null;
 			Version v = ran.Version;
-			// Each part is cast to ushort, so values outside 0..65535 wrap, and an undefined part
-			// such as -1 becomes 65535.
-			an.Version = new System.Version((ushort)v.Major, (ushort)v.Minor, (ushort)v.Build, (ushort)v.Revision);
+			// Each part is cast to ushort, so values outside 0..65535 wrap; an undefined part, -1,
+			// becomes 0.
+			an.Version = new System.Version((ushort)v.Major, (ushort)v.Minor, (ushort)Math.Max(v.Build, 0), (ushort)Math.Max(v.Revision, 0));
 			an.Flags = (uint)ran.Flags;
-			// Public key, culture and hash are not copied and stay null.
+			// Public key, culture and hash are not copied and stay null; ToString then writes the
+			// name as neutral and without a token.
 			an.Name = ran.Name;
 			
 			return an;
@@ -377,8 +378,8 @@ namespace ManagedMD
 			sb.Append( ", Version=" );
 			sb.Append( Version );
 			sb.Append( ", Culture=" );
-			sb.Append( Culture.Length > 0 ? Culture : "neutral" );
-			string sPublicKeyToken = PublicKeyToken.ToString().Replace( "-", "");
+			sb.Append( !string.IsNullOrEmpty( Culture ) ? Culture : "neutral" );
+			string sPublicKeyToken = PublicKeyToken == null ? "" : PublicKeyToken.ToString().Replace( "-", "");
 			if( sPublicKeyToken.Length > 0)
 			{
 				sb.Append( ", PublicKeyToken=");

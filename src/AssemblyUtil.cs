@@ -469,12 +469,12 @@ public class ProgramStep
             m_Operands = (uint[])ints.ToArray(typeof(uint));
             break;
         case OperandParams.InlinePhi:
-            m_Operand = pOp + m_Length;
+            m_Operand = (uint)(byte)(pOp + m_Length);
             m_Length += 1;
             ints = new ArrayList();
             for (byte i = 0; i < (uint)m_Operand; i++) 
             {
-                ints.Add((ushort)(pOp + m_Length));
+                ints.Add((uint)(ushort)(pOp + m_Length));
                 m_Length += 2;
             }
             m_Operands = (uint[])ints.ToArray(typeof(uint));

@@ -80,13 +80,9 @@ namespace ManagedMD
         static string ByteArrayToString(byte[] blob, ref int nPos, uint nSize)
         {
             StringBuilder sb = new StringBuilder();
-            char c;
 
-            for (uint i = 0; i < nSize; i++)
-            {
-                c = (char)blob[nPos + i];
-                sb.Append(c);
-            }
+            // serialized strings are UTF-8
+            sb.Append(Encoding.UTF8.GetString(blob, nPos, (int)nSize));
             nPos += (int)nSize;
 
             return sb.ToString();
@@ -144,6 +140,15 @@ namespace ManagedMD
                         len = (uint)ByteArrayToLength(blob, ref nPos);
                         return (object)ByteArrayToString(blob, ref nPos, len);
                     }
+
+                case 0x50:
+                    // a type is written as its name
+                    object oTypeName = ByteArrayToObject(14, blob, ref nPos);
+                    return oTypeName == null ? null : System.Type.GetType((string)oTypeName);
+
+                case 0x51:
+                    // a boxed value is preceded by its own type
+                    return ByteArrayToObject(ByteArrayToByte(blob, ref nPos), blob, ref nPos);
 
                 default:
                     System.Console.WriteLine("Unsupported serialization type");
@@ -389,6 +394,17 @@ namespace ManagedMD
         {
             System.Type t = attr.GetType();
             PropertyInfo pi = t.GetProperty(sName);
+            object[] oArg = new object[1];
+
+            // read the value first, so that the arguments after it are read from the right place
+            if (bType == 0x55)
+            {
+                oArg[0] = ByteArrayToEnum(sEnumType, blob, ref nPos);
+            }
+            else
+            {
+                oArg[0] = ByteArrayToObject(bType, blob, ref nPos);
+            }
 
             if (pi == null)
             {
@@ -398,16 +414,6 @@ namespace ManagedMD
 
             // set the properties value
             MethodInfo mi = pi.GetSetMethod();
-            object[] oArg = new object[1];
-
-            if (bType == 0x55)
-            {
-                oArg[0] = ByteArrayToEnum(sEnumType, blob, ref nPos);
-            }
-            else
-            {
-                oArg[0] = ByteArrayToObject(bType, blob, ref nPos);
-            }
 
             mi.Invoke(attr, oArg);
         }

@@ -405,10 +405,9 @@ namespace ManagedMD
 				foreach(ExceptionHandlingClause EHC in m_Method.ExceptionClauses)
 				{
 					// Keeps the clause with the largest try start that covers the throw, which is
-					// taken as the innermost one. The end test uses >=, so a throw exactly at the
-					// end of a try range also matches.
+					// taken as the innermost one. The try range ends before TryOffset+TryLength.
 					if (EHC.TryOffset<=CurrentStep.Offset
-						&& EHC.TryOffset+EHC.TryLength>=CurrentStep.Offset
+						&& EHC.TryOffset+EHC.TryLength>CurrentStep.Offset
 						&& EHC.TryOffset>=CurrentClause.TryOffset)
 						CurrentClause=EHC;
 				}
@@ -751,6 +750,11 @@ namespace ManagedMD
 
 					// Callee's name:
 					instrStack.CallTarget=ResolveCallTarget(CurrentStep, argsc);
+
+					// ldftn and ldvirtftn only load the pointer pushed above; nothing is called.
+					if (CurrentStep.Operation.OpCode==ILOpCodes.CEE_LDFTN
+						|| CurrentStep.Operation.OpCode==ILOpCodes.CEE_LDVIRTFTN)
+						break;
 
 					object retValC=null;
 					bool bIsRetValC=false;

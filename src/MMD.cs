@@ -198,8 +198,10 @@ namespace ManagedMD
 			if (LocateAssembly!=null)
 			{
 				// When a locator is set, its path is loaded without checking the full name, and
-				// PathList is never searched.
+				// PathList is never searched. A locator that gives no path leaves it unresolved.
 				string pathNew=LocateAssembly(assemblyName);
+				if (pathNew==null)
+					return null;
 				ass=new Assembly(pathNew, this);
 				ass.m_Application=this;
 				AddAssemblyOrReference(ass, false);

@@ -72,7 +72,7 @@ namespace ManagedMD
 
 		public override Header Create(SafePointer sp)
 		{
-			return new StreamHeader(sp);
+			return new StreamParser(sp);
 		}
 
 		static StreamParser()

@@ -175,6 +175,9 @@ namespace ManagedMD
 			{
 				if(m_aFields == null)
 				{
+					// Only TypeDefs own a field run, so references and specs have no fields.
+					if(IsTypeSpec || IsTypeRef)
+						return new Field[0];
 					if(m_mdUpToField == 0xFFFFFFFF)
 						determineMethodsFieldsLengths();
 					int iRecCount = (int)(m_mdUpToField - m_mdFieldList);
@@ -351,8 +354,8 @@ namespace ManagedMD
 								decl2 = (Method)m_Module.FindMethod(maybe_declare2);
 							else
 								decl2 = (Method)new Method(m_Module, maybe_declare2).ResolveReference();
-							// ListDictionary.Add throws if the same body appears in two rows.
-							m_InterfaceMap.Add(decl1, decl2);
+							// A body named in two rows keeps the declaration of the last one.
+							m_InterfaceMap[decl1] = decl2;
 						}
 					}
 				}

@@ -37,6 +37,8 @@ namespace ManagedMD.Tests
 			CallSite[] names = M("Calls", "Names").Callees;
 			Assert.Same(M("Calls", "Str"), names[0].Target);
 			Assert.Equal("instance  <1> class List`1 <!!0> ConvertAll(class Converter`2 <!0, !!0> ) ", names.Last().Target.Signature);
+			ProgramStep delegateCtor = M("Calls", "Names").Steps.Single(s => s.Operation.OpCode == ILOpCodes.CEE_NEWOBJ);
+			Assert.Equal(3, ((PossibleStack)delegateCtor.Stacks[0]).Count);
 		}
 
 		[Fact]

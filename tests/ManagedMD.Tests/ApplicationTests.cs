@@ -63,10 +63,10 @@ namespace ManagedMD.Tests
 		{
 			Application app = new Application();
 			System.Collections.Generic.List<string> asked = new System.Collections.Generic.List<string>();
-			app.LocateAssembly = name => { asked.Add(name.Name); return name.Name == "Fixture" ? Files.Fixture : Files.Corlib; };
+			app.LocateAssembly = name => { asked.Add(name.Name); return name.Name == "Fixture" ? Files.Fixture : null; };
 			app.AddAssembly(Files.App, true);
 			Assert.Equal(new[] { "mscorlib", "Fixture" }, asked.ToArray());
-			Assert.Contains(app.Assemblies.Cast<Assembly>(), a => a.Name == "Fixture");
+			Assert.Equal(new[] { "FixtureApp", "Fixture" }, app.Assemblies.Cast<Assembly>().Select(a => a.Name).ToArray());
 		}
 
 		[Fact]

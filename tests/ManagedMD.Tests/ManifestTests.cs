@@ -28,6 +28,7 @@ namespace ManagedMD.Tests
 			AssemblyName corlibRef = a.ReferencedAssemblies.Single(r => r.Name == "mscorlib");
 			Assert.Equal(new Version(4, 0, 0, 0), corlibRef.Version);
 			Assert.Equal("mscorlib, Version=4.0.0.0, Culture=neutral, PublicKeyToken=B77A5C561934E089", corlibRef.ToString());
+			Assert.Equal("Lib, Version=1.2.3.4, Culture=neutral", AssemblyName.FromRuntimeAssemblyName(new System.Reflection.AssemblyName("Lib, Version=1.2.3.4")).ToString());
 
 			string[] names = a.ManifestModule.Types.Select(t => t.ToString()).ToArray();
 			Assert.Contains("Fixture.Circle", names);

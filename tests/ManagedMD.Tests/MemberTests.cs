@@ -35,6 +35,11 @@ namespace ManagedMD.Tests
 			DictionaryEntry map = circle.InterfaceMap.Cast<DictionaryEntry>().Single();
 			Assert.Equal("System.IDisposable.Dispose", ((Method)map.Key).Name);
 			Assert.Equal("Dispose", ((Method)map.Value).Name);
+			Type both = new Module(Files.Ilasm("Both",
+				".class interface public abstract IA { .method public newslot abstract virtual instance void A() {} }\n" +
+				".class interface public abstract IB { .method public newslot abstract virtual instance void B() {} }\n" +
+				".class public C extends [mscorlib]System.Object implements IA, IB { .method private newslot virtual final instance void Both() { .override IA::A .override IB::B ret } }")).FindType("", "C");
+			Assert.Equal("Both", ((Method)both.InterfaceMap.Cast<DictionaryEntry>().Single().Key).Name);
 
 			Assert.True(circle.DoesExtend("Fixture", "Shape"));
 			Assert.False(circle.DoesExtend("Fixture", "IShape"));
@@ -140,6 +145,7 @@ namespace ManagedMD.Tests
 			ExceptionHandlingClause fat = M(calls, "LongTry").ExceptionClauses.Single();
 			Assert.True(fat.TryLength > 255);
 			Assert.Equal(fat.TryOffset + fat.TryLength, fat.HandlerOffset);
+			Assert.Equal(fat.ClassToken, fat.FilterOffset);
 			Assert.Empty(M(calls, "Count").ExceptionClauses);
 
 			Assert.Equal("<method does not have a body>", M(T("Fixture", "Shape"), "Area").Disassembly);

@@ -38,6 +38,7 @@ namespace ManagedMD.Tests
 			Method greetCaller = fromPath.FindType("Fixture", "Calls").Methods.First(m => m.Name == "CallGreet");
 			ProgramStep ldstr = greetCaller.ShallowSteps.First(s => s.Operation.StringName == "ldstr");
 			Assert.Equal("world", fromPath.GetUserString((uint)ldstr.RawOperand));
+			Assert.IsType<StreamParser>(fromPath.MainStream.Create(new SafePointer(new byte[24])));
 		}
 
 		[Fact]
