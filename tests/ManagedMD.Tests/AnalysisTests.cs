@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ManagedMD.Tests
 {
-	// J7 and J8: IL analysis and evaluation of calls.
+	// IL analysis and evaluation of calls.
 	public class AnalysisTests
 	{
 		static readonly Module Fixture = new Module(Files.Fixture);

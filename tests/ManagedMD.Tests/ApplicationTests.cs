@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ManagedMD.Tests
 {
-	// J9 and J12: an Application of several assemblies and a method's callers.
+	// An Application of several assemblies and a method's callers.
 	public class ApplicationTests
 	{
 		static Application TwoFixtures()

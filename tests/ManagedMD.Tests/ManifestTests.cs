@@ -8,7 +8,7 @@ using Xunit;
 
 namespace ManagedMD.Tests
 {
-	// J2 and J3: manifests, multi-file assemblies and manifest resources.
+	// Manifests, multi-file assemblies and manifest resources.
 	public class ManifestTests
 	{
 		[Fact]

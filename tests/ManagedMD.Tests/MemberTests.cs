@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ManagedMD.Tests
 {
-	// J4, J5 and J6: types and members, signatures, disassembly.
+	// Types and members, signatures, disassembly.
 	public class MemberTests
 	{
 		static readonly Module Fixture = new Module(Files.Fixture);

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace ManagedMD.Tests
 {
-	// J1: PE images, headers, metadata tables and heaps.
+	// PE images, headers, metadata tables and heaps.
 	public class ModuleTests
 	{
 		[Fact]

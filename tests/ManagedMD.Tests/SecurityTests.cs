@@ -8,7 +8,7 @@ using Xunit;
 
 namespace ManagedMD.Tests
 {
-	// J10 and J11: custom attributes and declarative security.
+	// Custom attributes and declarative security.
 	public class SecurityTests
 	{
 		static readonly Assembly Fixture = new Assembly(Files.Fixture);
