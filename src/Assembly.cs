@@ -140,7 +140,7 @@ namespace ManagedMD
 			{
 				if( m_Security == null)
 				{
-					m_Security = m_ManifestModule.GetSecurity( 0x20000001 );
+					m_Security = m_ManifestModule.GetSecurity( Token );
 				}
 				// Cloned so callers cannot change the cached array.
 				return (DeclaredSecurityAction[])m_Security.Clone();
@@ -347,8 +347,8 @@ namespace ManagedMD
 
         public bool HasFullPublicKey()
         {
-            // Flag bit 0x0001 means PublicKeyOrToken holds a full key, not a token.
-            return (Flags & 0x0001) == 0x0001;
+            // The PublicKey flag means PublicKeyOrToken holds a full key, not a token.
+            return (Flags & (uint)Assembly.AssemblyAttributes.PublicKey) != 0;
         }
 		public SubArray PublicKeyToken
 		{

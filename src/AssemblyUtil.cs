@@ -35,7 +35,7 @@ public class StackElement {
     {
         // These setters run before s_unknown is assigned, so the Unknown guard inside them does
         // not trip here.
-        Kind       = 70;
+        Kind       = ElementType.DFA_ANY;
         ValueKnown = false;
         Type       = null;
         m_value    = null;

@@ -93,43 +93,43 @@ namespace ManagedMD
             uint len;
             switch (bType)
             {
-                case 2:
+                case ElementType.BOOLEAN:
                     return (ByteArrayToByte(blob, ref nPos) != 0) ? true : false;
 
-                case 3:
+                case ElementType.CHAR:
                     return (char)ByteArrayToWord(blob, ref nPos);
 
-                case 4:
+                case ElementType.I1:
                     return (sbyte)ByteArrayToByte(blob, ref nPos);
 
-                case 5:
+                case ElementType.U1:
                     return (byte)ByteArrayToByte(blob, ref nPos);
 
-                case 6:
+                case ElementType.I2:
                     return (short)ByteArrayToWord(blob, ref nPos);
 
-                case 7:
+                case ElementType.U2:
                     return (ushort)ByteArrayToWord(blob, ref nPos);
 
-                case 8:
+                case ElementType.I4:
                     return (int)ByteArrayToUInt(blob, ref nPos);
 
-                case 9:
+                case ElementType.U4:
                     return (uint)ByteArrayToUInt(blob, ref nPos);
 
-                case 10:
+                case ElementType.I8:
                     return (long)ByteArrayToUInt64(blob, ref nPos);
 
-                case 11:
+                case ElementType.U8:
                     return (ulong)ByteArrayToUInt64(blob, ref nPos);
 
-                case 12:
+                case ElementType.R4:
                     return BitConverter.ToSingle(BitConverter.GetBytes(ByteArrayToUInt(blob, ref nPos)), 0);
 
-                case 13:
+                case ElementType.R8:
                     return BitConverter.Int64BitsToDouble((long)ByteArrayToUInt64(blob, ref nPos));
 
-                case 14:
+                case ElementType.STRING:
                     if (blob[nPos] == 0xFF)
                     {
                         nPos++;
@@ -143,7 +143,7 @@ namespace ManagedMD
 
                 case 0x50:
                     // a type is written as its name
-                    object oTypeName = ByteArrayToObject(14, blob, ref nPos);
+                    object oTypeName = ByteArrayToObject(ElementType.STRING, blob, ref nPos);
                     return oTypeName == null ? null : System.Type.GetType((string)oTypeName);
 
                 case 0x51:

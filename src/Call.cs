@@ -33,9 +33,6 @@ namespace ManagedMD
 		U              = 0x19,
 		FnPtr          = 0x1B, //Followed by full method signature
 		Object         = 0x1C,
-		/// <summary>
-		/// GetRuntimeType tests against this value as 0x1D.
-		/// </summary>
 		szArray        = 0x1D, //Followed by type
 		CModReqd       = 0x1F, //Required C modifier: E_T_CMOD_REQD <mdTypeRef/mdTypeDef>
 		CModOpt        = 0x20, //Optional C modifier: E_T_CMOD_OPT <mdTypeRef/mdTypeDef>

@@ -67,22 +67,11 @@ namespace ManagedMD
 		public delegate bool AnalyzeCallDelegate(Method callTarget, StackElement[] args, ref object obRetVal);
 		public static AnalyzeCallDelegate AnalyzeCall;
 
-		// Element types as encoded in metadata signatures:
-		const byte ElementTypeVoid=0x01;
-		const byte ElementTypeI4=0x08;
-		const byte ElementTypeI8=0x0a;
-		const byte ElementTypeR4=0x0c;
-		const byte ElementTypeR8=0x0d;
-		const byte ElementTypeString=0x0e;
-		const byte ElementTypeValueType=0x11;
-		const byte ElementTypeClass=0x12;
-		const byte ElementTypeObject=0x1c;
 		// Stack element of the declared type of a field or an argument:
-		const byte ElementTypeDeclared=0x48;
+		const byte ElementTypeDeclared=ElementType.DFA_REF;
 		// Return type assumed when the call signature is not known:
-		const byte ElementTypeUnresolved=0x46;
+		const byte ElementTypeUnresolved=ElementType.DFA_ANY;
 
-		const byte SignatureHasThis=0x20;
 		const ushort MethodRTSpecialName=0x1000;
 		
 		Method m_Method;
@@ -651,7 +640,7 @@ namespace ManagedMD
 
 				case ILOpCodes.CEE_LDC_I4_S:
 				case ILOpCodes.CEE_LDC_I4:
-					output.Add(new StackElement (ElementTypeI4, null, CurrentStep.Operand));
+					output.Add(new StackElement (ElementType.I4, null, CurrentStep.Operand));
 					break;
 				case ILOpCodes.CEE_LDC_I4_M1:
 				case ILOpCodes.CEE_LDC_I4_0:
@@ -696,22 +685,22 @@ namespace ManagedMD
 							intArg=8;
 							break;
 					}
-					output.Add(new StackElement (ElementTypeI4, null, intArg));
+					output.Add(new StackElement (ElementType.I4, null, intArg));
 					break;
 				case ILOpCodes.CEE_LDC_I8:
-					output.Add(new StackElement (ElementTypeI8, null, CurrentStep.Operand));
+					output.Add(new StackElement (ElementType.I8, null, CurrentStep.Operand));
 					break;
 				case ILOpCodes.CEE_LDC_R4:
-					output.Add(new StackElement (ElementTypeR4, null, CurrentStep.Operand));
+					output.Add(new StackElement (ElementType.R4, null, CurrentStep.Operand));
 					break;
 				case ILOpCodes.CEE_LDC_R8:
-					output.Add(new StackElement (ElementTypeR8, null, CurrentStep.Operand));
+					output.Add(new StackElement (ElementType.R8, null, CurrentStep.Operand));
 					break;
 				case ILOpCodes.CEE_LDNULL:
-					output.Add(new StackElement(ElementTypeObject, null, null));
+					output.Add(new StackElement(ElementType.OBJECT, null, null));
 					break;
 				case ILOpCodes.CEE_LDSTR:
-					output.Add(new StackElement(ElementTypeString, null, (string)CurrentStep.Operand));
+					output.Add(new StackElement(ElementType.STRING, null, (string)CurrentStep.Operand));
 					break;
 				case ILOpCodes.CEE_NEWOBJ:
 					// Arguments:
@@ -727,9 +716,9 @@ namespace ManagedMD
 						bIsRetVal=AnalyzeCall(instrStack.CallTarget, args, ref retVal);
 					Type retType=instrStack.CallTarget==null?null:instrStack.CallTarget.Type;
 					if (bIsRetVal)
-						output.Add(new StackElement(ElementTypeObject, retType, retVal));
+						output.Add(new StackElement(ElementType.OBJECT, retType, retVal));
 					else
-						output.Add(new StackElement(ElementTypeObject, retType));
+						output.Add(new StackElement(ElementType.OBJECT, retType));
 					break;
 				case ILOpCodes.CEE_THROW:
 					output.Add(input[0]);
@@ -791,19 +780,19 @@ namespace ManagedMD
 
 
 					Type retTypeC=null;
-					if (type==ElementTypeValueType || type==ElementTypeClass)
+					if (type==ElementType.VALUETYPE || type==ElementType.CLASS)
 					{
 						retTypeC=m_Module.GetType(comSig.Elements[offset+1].Value);
 					}
 
 					// A void call pushes nothing, so the output stays empty.
-					if (type==ElementTypeVoid)
+					if (type==ElementType.VOID)
 						break;
 
 					if (bIsRetValC)
-						output.Add(new StackElement(ElementTypeObject, retTypeC, retValC));
+						output.Add(new StackElement(ElementType.OBJECT, retTypeC, retValC));
 					else
-						output.Add(new StackElement(ElementTypeObject, retTypeC));
+						output.Add(new StackElement(ElementType.OBJECT, retTypeC));
 					break;
 
 				// Pushes and pops not defined in the operation table:
@@ -817,7 +806,7 @@ namespace ManagedMD
 						// unknown element.
 						if (Push!=19)
 							pushType=Push;
-						if (pushType!=ElementTypeVoid)
+						if (pushType!=ElementType.VOID)
 							output.Add(StackElement.Unknown);
 					}
 					break;
@@ -833,7 +822,7 @@ namespace ManagedMD
 		{
 			if (mTarget!=null)
 			{
-				if ((mTarget.Sig.Flags & SignatureHasThis)==0)
+				if ((mTarget.Sig.Flags & Signature.Constants.HASTHIS)==0)
 					return true;
 
 				if (ps.Operation.OpCode==ILOpCodes.CEE_LDFTN)
@@ -846,7 +835,7 @@ namespace ManagedMD
 					return true;
 			}
 
-			if 	(ps.Operand is Signature && (((Signature)ps.Operand).Flags & SignatureHasThis)==0)
+			if 	(ps.Operand is Signature && (((Signature)ps.Operand).Flags & Signature.Constants.HASTHIS)==0)
 				return true;
 
 			if 	(ps.Operation.OpCode==ILOpCodes.CEE_NEWOBJ)

@@ -378,9 +378,9 @@ namespace ManagedMD
 						{
 							foreach (Module mod in assem.Modules)
 							{
-								// Field 5 of the CLR header is read as the entry point token; a
-								// value of zero means that module has no entry point.
-								uint entryToken=(uint)mod.PEFile.Cor20Header.GetField(5);
+								// An entry point token of zero means that module has no entry
+								// point.
+								uint entryToken=(uint)mod.PEFile.Cor20Header.GetField(ImageCor20Header.Fields.EntryPointToken);
 								if (entryToken!=0)
 									m_MainEntryPoint=mod.GetMethod(entryToken);
 							}

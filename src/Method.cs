@@ -73,9 +73,9 @@ namespace ManagedMD
 		
 		public Method(Module module, uint token) : base(module, token)
 		{
-			// The top byte of a token selects the metadata table: 0x06 is MethodDef, 0x0a is
-			// MemberRef and 0x2b is MethodSpec. The low 24 bits are the 1-based row number.
-			if ( (m_Token >> 24) == 0x06)
+			// The top byte of a token selects the metadata table, and the low 24 bits are the
+			// 1-based row number.
+			if ( (m_Token >> 24) == (uint)TableType.MethodDef)
 			{
 				Table t = module.GetTable(TableType.MethodDef);
 				object[] o = t.ReadRecord(m_Token & 0xffffff);
@@ -86,7 +86,7 @@ namespace ManagedMD
 				m_abSignature = ((ManagedMD.Utils.SubArray) o[4]).ToArray();
 				m_mdParamList = (uint) o[5];
 			}
-			else if ( (m_Token >> 24) == 0x0a)
+			else if ( (m_Token >> 24) == (uint)TableType.MemberRef)
 			{
 				Table t = module.GetTable(TableType.MemberRef);
 				object[] o = t.ReadRecord(m_Token & 0xffffff);
@@ -97,7 +97,7 @@ namespace ManagedMD
 				m_abSignature = ((ManagedMD.Utils.SubArray) o[2]).ToArray();
 				m_Type = module.GetType(mdTypeRef);
 			}
-			else if ((m_Token >> 24) == 0x2b)
+			else if ((m_Token >> 24) == (uint)TableType.MethodSpec)
 			{
 				Table t = module.GetTable(TableType.MethodSpec);
 				object[] o = t.ReadRecord(m_Token & 0xffffff);
@@ -123,7 +123,7 @@ namespace ManagedMD
 		{
 			// A MemberRef has no flags to read, so only the constructor names count as special for
 			// it.
-			if (m_Token >> 24 == 0x0a)
+			if (IsMethodRef)
 			{
 				switch (Name)
 				{
@@ -155,7 +155,7 @@ namespace ManagedMD
 				// Both cases return an empty array instead of touching the header.
 				if (RVA == 0)
 					return new byte[0];
-				if ((ImplFlags & 0x3) != 0)	// if not CIL
+				if ((ImplFlags & (ushort)MethodImplAttributes.CodeTypeMask) != 0)	// if not CIL
 					return new byte[0];
 					
 				return Header.GetIL().ToArray();
@@ -166,7 +166,7 @@ namespace ManagedMD
 		{
 			get
 			{
-				if ( (ImplFlags & 0x3) != 0)	// if not IL
+				if ( (ImplFlags & (ushort)MethodImplAttributes.CodeTypeMask) != 0)	// if not IL
 					return new ExceptionHandlingClause[0];
 					
 				if (RVA == 0)
@@ -248,9 +248,9 @@ namespace ManagedMD
 					uint param_saTableEnd = m_mdUpToParam - m_mdParamList;
 					uint nLength = Sig.ArgCount;
 					
-					// Signature flag 0x20 marks an explicit 'this'. It takes slot 0 as a synthetic
-					// Param, which shifts every real parameter up by one.
-					if ((Sig.Flags & 0x20) != 0)	// if explicit this
+					// An instance method's 'this' takes slot 0 as a synthetic Param, which shifts
+					// every real parameter up by one.
+					if ((Sig.Flags & ManagedMD.Signature.Constants.HASTHIS) != 0)	// if instance
 					{
 						++start;
 						++param_saTableEnd;
@@ -340,7 +340,7 @@ namespace ManagedMD
 					return new ProgramStep[0];
 				}
 					
-				if ( (ImplFlags & 0x3) != 0 )	// NotIL
+				if ( (ImplFlags & (ushort)MethodImplAttributes.CodeTypeMask) != 0 )	// NotIL
 				{
 					return new ProgramStep[0];
 				}
@@ -370,7 +370,7 @@ namespace ManagedMD
 					return new ProgramStep[0];
 				}
 					
-				if ( (ImplFlags & 0x3) != 0)	// NotIL
+				if ( (ImplFlags & (ushort)MethodImplAttributes.CodeTypeMask) != 0)	// NotIL
 				{
 					return new ProgramStep[0];
 				}
@@ -415,7 +415,7 @@ namespace ManagedMD
 					return "<method does not have a body>";
 				}
 
-				if ( (ImplFlags & 0x3) != 0)	// NotIL
+				if ( (ImplFlags & (ushort)MethodImplAttributes.CodeTypeMask) != 0)	// NotIL
 				{
 					return "<unmanaged disassembly is not supported>";
 				}
@@ -519,7 +519,7 @@ namespace ManagedMD
 		{
 			get
 			{
-				return (m_Token >> 24) == 0x0a;
+				return (m_Token >> 24) == (uint)TableType.MemberRef;
 			}
 		}
 		
@@ -530,7 +530,7 @@ namespace ManagedMD
 		{
 			get
 			{
-				return (m_Token >> 24) == 0x06;
+				return (m_Token >> 24) == (uint)TableType.MethodDef;
 			}
 		}
 		

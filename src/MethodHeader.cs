@@ -49,12 +49,12 @@ namespace ManagedMD {
 
         public bool IsFat() {
             ushort FlagsSize = (ushort) GetField(Fields.FlagsSize);
-            return ((FlagsSize & 0x3) == 0x3);
+            return ((FlagsSize & (int)Flags.FatFormat) == (int)Flags.FatFormat);
         }
         
         public SubArray GetIL() {
             ushort FlagsSize = (ushort) GetField(Fields.FlagsSize);
-            if ((FlagsSize & 0x3) == 0x3) {
+            if ((FlagsSize & (int)Flags.FatFormat) == (int)Flags.FatFormat) {
                 // The high nibble of the fat header gives its size in 4-byte units; a value of 3
                 // means the IL starts 12 bytes in.
                 int Header = ((FlagsSize & 0xF000) >> 12) * 4;
@@ -72,12 +72,12 @@ namespace ManagedMD {
         // MetaDataSection must always be 4-aligned from start of function. Kinda sucks.
         public MethodDataSection GetDataSection() {
             ushort FlagsSize = (ushort) GetField(Fields.FlagsSize);
-            if ((FlagsSize & 0x3) == 0x2) { // Tiny format has no data sections
+            if ((FlagsSize & 0x3) == (int)Flags.TinyFormat) { // Tiny format has no data sections
                 return null;
             }
             // Without MoreSects a fat body has no data sections after its IL, so null is returned
             // rather than reading past the code.
-            if ((FlagsSize & 0x8) == 0x0) { // MoreSects bit must be on
+            if ((FlagsSize & (int)Flags.MoreSects) == 0x0) { // MoreSects bit must be on
                 return null;
             }
 

@@ -154,7 +154,7 @@ namespace ManagedMD
 
 		public Method GetMethod(uint token)
 		{
-			if ((token >> 24) == 0x0a || (token >> 24) == 0x2b)
+			if ((token >> 24) == (uint) TableType.MemberRef || (token >> 24) == (uint) TableType.MethodSpec)
 				return new Method(this, token);
 			
 			for (int i = 0; i < Types.Length; ++i)
@@ -170,7 +170,7 @@ namespace ManagedMD
 		
 		public Field GetField(uint token)
 		{
-			if ((token >> 24) == 0x0a)
+			if ((token >> 24) == (uint) TableType.MemberRef)
 				return new Field(this, token);
 			
 			for (int i = 0; i < Types.Length; ++i)
@@ -186,7 +186,7 @@ namespace ManagedMD
 		
 		public Type GetType(uint token)
 		{
-			if ((token >> 24) == 0x01 || (token >> 24) == 0x1b)
+			if ((token >> 24) == (uint) TableType.TypeRef || (token >> 24) == (uint) TableType.TypeSpec)
 				return new Type(this, token);
 
 			// The direct index assumes a TypeDef token whose row matches its array slot. The

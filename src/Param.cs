@@ -18,7 +18,7 @@ namespace ManagedMD
 		
 		public Param(Module module, uint token, ushort sequence, Method method) : base(module, token)
 		{
-			if (token != 0 && (token >> 24) != 0x08)
+			if (token != 0 && (token >> 24) != (uint) TableType.Param)
 				throw new System.Exception("Can not create a Param object from a non-Param token");
 			
 			m_Module = module;
@@ -44,9 +44,8 @@ namespace ManagedMD
 		
 		public Param(Method method) : base(method.Module, 0x08000000)
 		{
-			// 0x12 is the signature element type for a class. The synthetic 'this' takes the
-			// method's declaring type.
-			ElementType = 0x12;
+			// The synthetic 'this' is a class, the method's declaring type.
+			ElementType = ManagedMD.ElementType.CLASS;
 			Type = method.Type;
 			Name = "'this'";
 		}

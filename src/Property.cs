@@ -12,7 +12,7 @@ namespace ManagedMD
 
         public Property(Module module, uint token) : base(module, token)
         {
-            if (token >> 24 != 0x17)
+            if (token >> 24 != (uint)TableType.Property)
                 throw new Exception("Can not create a Property object from a non-Property token");
             Table property = module.GetTable(TableType.Property);
             object[] p = property.ReadRecord(token & 0xFFFFFF);    

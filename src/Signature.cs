@@ -531,7 +531,7 @@ namespace ManagedMD
                     break;
                 case ElementType.PTR:
                     while(DecodeCustomMod(ref sp, al));
-                    if((byte)sp == 0x1)
+                    if((byte)sp == ElementType.VOID)
                     {
                         al.Add(new Element(Element.ElementKind.ElementType, (byte) sp++));
                         break;
@@ -568,9 +568,8 @@ namespace ManagedMD
                 al.Add(new Element(Element.ElementKind.ElementType, (byte) sp++));
                 return;
             }
-            // 0x01 is ElementType.VOID, which is valid only as a return type and takes no further
-            // decoding.
-            if(first == 0x1)
+            // VOID is valid only as a return type and takes no further decoding.
+            if(first == ElementType.VOID)
             {
                 al.Add(new Element(Element.ElementKind.ElementType, (byte) sp++));
                 return;

@@ -139,9 +139,9 @@ namespace ManagedMD
 		/// </summary>
 		private void constructTables()
 		{
-			Table[] aTables = new Table[45];
+			Table[] aTables = new Table[(int)TableType.Max];
 			Column[] aColumn = null;
-			m_auiTableLens = new uint[45];
+			m_auiTableLens = new uint[(int)TableType.Max];
 
 			// Row data starts after the 24-byte header and one 4-byte row count per present table.
 			// With 10 tables present, rows begin at offset 24 + 40 = 64.
@@ -207,7 +207,7 @@ namespace ManagedMD
 												 new Column("Parent", TableType.TypeDef)};
 					if(i == TableType.Constant)
 						aColumn = new Column[] { new Column("Type", ColumnType.TwoBytes),
-												 new Column("Parent", CodedIndex.Min),
+												 new Column("Parent", CodedIndex.HasConst),
 												 new Column("Value", ColumnType.IndexBlob)};
 					if(i == TableType.CustomAttribute)
 						aColumn = new Column[] { new Column("Parent", CodedIndex.HasCustomAttribute),

@@ -41,7 +41,7 @@ namespace ManagedMD
 		/// </summary>
 		public Type(Module module, uint token): base(module, token)
 		{
-			if((token >> 24) == 0x02)
+			if((token >> 24) == (uint)TableType.TypeDef)
 			{
 				Table tbTypeDef = module.GetTable(TableType.TypeDef);
 				object[] oaRecord = tbTypeDef.ReadRecord(token & 0x00FFFFFF);
@@ -52,7 +52,7 @@ namespace ManagedMD
 				m_mdFieldList = (uint)oaRecord[4];
 				m_mdMethodList = (uint)oaRecord[5];
 			}
-			else if((token >> 24) == 0x01)//TypeRef
+			else if((token >> 24) == (uint)TableType.TypeRef)
 			{
 				Table tbTypeRef = module.GetTable(TableType.TypeRef);
 				object[] oaRecord = tbTypeRef.ReadRecord(token & 0x00FFFFFF);
@@ -60,7 +60,7 @@ namespace ManagedMD
 				Name = (string)oaRecord[1];
 				NameSpace = (string)oaRecord[2];
 			}
-			else if((token >> 24) == 0x1B)//TypeSpec
+			else if((token >> 24) == (uint)TableType.TypeSpec)
 			{
 				Table tbTypeSpec = module.GetTable(TableType.TypeSpec);
 				object[] oaRecord = tbTypeSpec.ReadRecord(token & 0x00FFFFFF);
@@ -130,9 +130,9 @@ namespace ManagedMD
 					{
 						Table tbParam = m_Module.GetTable(TableType.Param);
 						if(tbParam != null)
-							m_aMethods[r-1].m_mdUpToParam = (0x08 << 24) | (tbParam.Length+1);
+							m_aMethods[r-1].m_mdUpToParam = ((uint)TableType.Param << 24) | (tbParam.Length+1);
 						else
-							m_aMethods[r-1].m_mdUpToParam = (0x08 << 24) | ((uint)1);
+							m_aMethods[r-1].m_mdUpToParam = ((uint)TableType.Param << 24) | 1;
 					}
 					else
 					{
@@ -346,11 +346,11 @@ namespace ManagedMD
 							Method decl2 = null;
 							// A body that is a MethodDef is searched on this type and its bases;
 							// any other token is resolved as a reference.
-							if(maybe_declare1 >> 24 == 0x06)
+							if(maybe_declare1 >> 24 == (uint)TableType.MethodDef)
 								decl1 = (Method)FindMethod(maybe_declare1);
 							else
 								decl1 = (Method)new Method(m_Module, maybe_declare1).ResolveReference();
-							if(maybe_declare2 >> 24 == 0x06)
+							if(maybe_declare2 >> 24 == (uint)TableType.MethodDef)
 								decl2 = (Method)m_Module.FindMethod(maybe_declare2);
 							else
 								decl2 = (Method)new Method(m_Module, maybe_declare2).ResolveReference();
@@ -363,9 +363,9 @@ namespace ManagedMD
 			}
 		}
 
-		public bool IsTypeRef { get { return m_Token >> 24 == 0x01; } }
-		public bool IsTypeDef { get { return m_Token >> 24 == 0x02; } }
-		public bool IsTypeSpec { get { return m_Token >> 24 == 0x1B; } }
+		public bool IsTypeRef { get { return m_Token >> 24 == (uint)TableType.TypeRef; } }
+		public bool IsTypeDef { get { return m_Token >> 24 == (uint)TableType.TypeDef; } }
+		public bool IsTypeSpec { get { return m_Token >> 24 == (uint)TableType.TypeSpec; } }
 
 		public bool DerivesFrom(Type t)
 		{
@@ -412,7 +412,7 @@ namespace ManagedMD
 					if((Extends & 0x00FFFFFF) == 0 )
 						return null;
 					Type check = this;
-					if((m_Token >> 24) == 0x01)
+					if(IsTypeRef)
 					{
 						// The base of a reference is read from its resolved definition, not from
 						// its own Extends.
@@ -420,7 +420,7 @@ namespace ManagedMD
 					}
 
 					// Resolution failed, so the base cannot be determined.
-					if((check.m_Token >> 24) == 0x01)
+					if(check.IsTypeRef)
 						return null;
 					m_BaseType = check.Module.GetType(check.Extends);
 					if(m_BaseType != null)
@@ -504,15 +504,15 @@ namespace ManagedMD
 			{
 				Table tbFields = m_Module.GetTable(TableType.Field);
 				if(tbFields != null)
-					m_mdUpToField = (0x04 << 24) | (tbFields.Length + 1);
+					m_mdUpToField = ((uint)TableType.Field << 24) | (tbFields.Length + 1);
 				else
-					m_mdUpToField = (0x04 << 24) | 1;
+					m_mdUpToField = ((uint)TableType.Field << 24) | 1;
 
 				tbFields = m_Module.GetTable(TableType.MethodDef);
 				if(tbFields != null)
-					m_mdUpToMethod = (0x06 << 24) | (tbFields.Length + 1);
+					m_mdUpToMethod = ((uint)TableType.MethodDef << 24) | (tbFields.Length + 1);
 				else
-					m_mdUpToMethod = (0x06 << 24) | 1;
+					m_mdUpToMethod = ((uint)TableType.MethodDef << 24) | 1;
 			}
 		}
 
@@ -570,7 +570,7 @@ namespace ManagedMD
 						if((uint)oa[0] == Token)
 						{
 							firstEvent = (uint)oa[1];
-							upToEvent = (0x14 << 24) | (tbEvent.Length + 1);
+							upToEvent = ((uint)TableType.Event << 24) | (tbEvent.Length + 1);
 							if(i < lenMapRecords)
 							{
 								oa = tbEventMap.ReadRecord(i+1);
@@ -613,11 +613,11 @@ namespace ManagedMD
 					{
 						object[] oa = tbPropertyMap.ReadRecord(i);
 						// Same layout as EventMap: the run ends at the next map row, or one past
-						// the Property table (0x17).
+						// the Property table.
 						if((uint)oa[0] == Token)
 						{
 							firstProperty = (uint)oa[1];
-							upToProperty = (0x17 << 24) | (tbProperty.Length + 1);
+							upToProperty = ((uint)TableType.Property << 24) | (tbProperty.Length + 1);
 							if(i < lenMapRecords)
 							{
 								oa = tbPropertyMap.ReadRecord(i+1);
@@ -664,9 +664,8 @@ namespace ManagedMD
 			}
 			if(rttype == null)
 				throw new Exception("Type not found \"" + type.ToString() + "\" in module: " + type.Module.Path);
-			// 0x1D is szArray. A zero-length instance is built only to obtain the single-dimension
-			// array type.
-			if(elementType == 0x1D)
+			// A zero-length instance is built only to obtain the single-dimension array type.
+			if(elementType == ElementType.SZARRAY)
 				rttype = Array.CreateInstance(rttype, 0).GetType();
 			return rttype;
 		}
