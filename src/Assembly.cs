@@ -77,9 +77,9 @@ namespace ManagedMD
 			MinorVersion = (ushort)rec[2];
 			BuildNumber = (ushort)rec[3];
 			RevisionNumber = (ushort)rec[4];
-            FullName.Version = new System.Version((int)MajorVersion, (int)MinorVersion, (int)BuildNumber, (int)RevisionNumber);
+            FullName.Version = new System.Version(MajorVersion, MinorVersion, BuildNumber, RevisionNumber);
 			Flags = (uint)rec[5];
-            FullName.Flags = (uint)Flags;
+            FullName.Flags = Flags;
 			FullName.PublicKeyOrToken = (SubArray)rec[6];
 			m_mdPublicKey = FullName.PublicKeyOrToken.ToArray();
 			Name = (string)rec[7];
@@ -131,7 +131,7 @@ namespace ManagedMD
 		{
 			get
 			{
-                return new Version((int)MajorVersion, (int)MinorVersion, (int)BuildNumber, (int)RevisionNumber);
+                return new Version(MajorVersion, MinorVersion, BuildNumber, RevisionNumber);
 			}
 		}
 		public DeclaredSecurityAction[] DeclSecurity
@@ -388,8 +388,7 @@ namespace ManagedMD
 					sPublicKeyToken = "b77a5c561934e089";
 				sb.Append( sPublicKeyToken );
 			}
-			string ret = sb.ToString();
-			return ret;
+			return sb.ToString();
 		}
 	}
 }

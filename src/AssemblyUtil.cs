@@ -381,8 +381,7 @@ public class ProgramStep
             m_RawOperand = (uint)(pOp + m_Length);
             if (module != null) 
             {
-                Method target = module.GetMethod((uint)m_RawOperand);
-                m_Operand = target;
+                m_Operand = module.GetMethod((uint)m_RawOperand);
                 // Length is advanced only in this branch because the InlineRVA case adds its own
                 // 4. Moving the increment outside the if would count the token twice.
                 m_Length += 4;
@@ -394,8 +393,7 @@ public class ProgramStep
             m_RawOperand = (uint)(pOp + m_Length);
             if (module != null)
             {
-                Field fld = module.GetField((uint)m_RawOperand);
-                m_Operand = fld;
+                m_Operand = module.GetField((uint)m_RawOperand);
                 m_Length += 4;
             }
             else
@@ -405,8 +403,7 @@ public class ProgramStep
             m_RawOperand = (uint)(pOp + m_Length);
             if (module != null)
             {
-                Type ty = module.GetType((uint)m_RawOperand);
-                m_Operand = ty;
+                m_Operand = module.GetType((uint)m_RawOperand);
                 m_Length += 4;
             }
             else
@@ -416,8 +413,7 @@ public class ProgramStep
             m_RawOperand = (uint)(pOp + m_Length);
             if (module != null)
             {
-                string str = module.GetUserString((uint)m_RawOperand);
-                m_Operand = str;
+                m_Operand = module.GetUserString((uint)m_RawOperand);
                 m_Length += 4;
             }
             else
@@ -427,8 +423,7 @@ public class ProgramStep
             m_RawOperand = (uint)(pOp + m_Length);
             if (module != null)
             {
-                Signature sig = module.GetSignature((uint)m_RawOperand);
-                m_Operand = sig;
+                m_Operand = module.GetSignature((uint)m_RawOperand);
                 m_Length += 4;
             }
             else

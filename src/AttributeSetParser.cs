@@ -79,13 +79,11 @@ namespace ManagedMD
 
         static string ByteArrayToString(byte[] blob, ref int nPos, uint nSize)
         {
-            StringBuilder sb = new StringBuilder();
-
             // serialized strings are UTF-8
-            sb.Append(Encoding.UTF8.GetString(blob, nPos, (int)nSize));
+            string s = Encoding.UTF8.GetString(blob, nPos, (int)nSize);
             nPos += (int)nSize;
 
-            return sb.ToString();
+            return s;
         }
 
         static object ByteArrayToObject(byte bType, byte[] blob, ref int nPos)
@@ -94,7 +92,7 @@ namespace ManagedMD
             switch (bType)
             {
                 case ElementType.BOOLEAN:
-                    return (ByteArrayToByte(blob, ref nPos) != 0) ? true : false;
+                    return ByteArrayToByte(blob, ref nPos) != 0;
 
                 case ElementType.CHAR:
                     return (char)ByteArrayToWord(blob, ref nPos);
@@ -103,7 +101,7 @@ namespace ManagedMD
                     return (sbyte)ByteArrayToByte(blob, ref nPos);
 
                 case ElementType.U1:
-                    return (byte)ByteArrayToByte(blob, ref nPos);
+                    return ByteArrayToByte(blob, ref nPos);
 
                 case ElementType.I2:
                     return (short)ByteArrayToWord(blob, ref nPos);
@@ -115,13 +113,13 @@ namespace ManagedMD
                     return (int)ByteArrayToUInt(blob, ref nPos);
 
                 case ElementType.U4:
-                    return (uint)ByteArrayToUInt(blob, ref nPos);
+                    return ByteArrayToUInt(blob, ref nPos);
 
                 case ElementType.I8:
                     return (long)ByteArrayToUInt64(blob, ref nPos);
 
                 case ElementType.U8:
-                    return (ulong)ByteArrayToUInt64(blob, ref nPos);
+                    return ByteArrayToUInt64(blob, ref nPos);
 
                 case ElementType.R4:
                     return BitConverter.ToSingle(BitConverter.GetBytes(ByteArrayToUInt(blob, ref nPos)), 0);
@@ -137,8 +135,8 @@ namespace ManagedMD
                     }
                     else
                     {
-                        len = (uint)ByteArrayToLength(blob, ref nPos);
-                        return (object)ByteArrayToString(blob, ref nPos, len);
+                        len = ByteArrayToLength(blob, ref nPos);
+                        return ByteArrayToString(blob, ref nPos, len);
                     }
 
                 case 0x50:
@@ -169,7 +167,7 @@ namespace ManagedMD
             switch (System.Type.GetTypeCode(tEnum))
             {
                 case TypeCode.Byte:
-                    return (byte)ByteArrayToByte(blob, ref nPos);
+                    return ByteArrayToByte(blob, ref nPos);
 
                 case TypeCode.SByte:
                     return (sbyte)ByteArrayToByte(blob, ref nPos);
@@ -187,13 +185,13 @@ namespace ManagedMD
                     return (int)ByteArrayToUInt(blob, ref nPos);
 
                 case TypeCode.UInt32:
-                    return (uint)ByteArrayToUInt(blob, ref nPos);
+                    return ByteArrayToUInt(blob, ref nPos);
 
                 case TypeCode.Int64:
                     return (long)ByteArrayToUInt64(blob, ref nPos);
 
                 case TypeCode.UInt64:
-                    return (ulong)ByteArrayToUInt64(blob, ref nPos);
+                    return ByteArrayToUInt64(blob, ref nPos);
 
                 default:
                     System.Console.WriteLine("Unsupported enumeration type");
@@ -212,7 +210,7 @@ namespace ManagedMD
             }
             nPos++;     // .
 
-            uint nCount = (uint)ByteArrayToLength(blob, ref nPos);
+            uint nCount = ByteArrayToLength(blob, ref nPos);
 
             for (uint i = 0; i < nCount; i++)
             {
@@ -225,26 +223,24 @@ namespace ManagedMD
 
         private static SecurityAttribute ParseAttribute(SecurityAction action, byte[] blob, ref int nPos, Module m)
         {
-            uint len = (uint)ByteArrayToLength(blob, ref nPos);
+            uint len = ByteArrayToLength(blob, ref nPos);
 
             // get type name string and its byte size
             string sTypeName = ByteArrayToString(blob, ref nPos, len);
 
             // get total byte size of blob
-            uint nBlobSize = (uint)ByteArrayToLength(blob, ref nPos);
+            uint nBlobSize = ByteArrayToLength(blob, ref nPos);
 
             // get the number of named arguments
             int nStart = nPos;
-            uint nArgs = (uint)ByteArrayToLength(blob, ref nPos);
+            uint nArgs = ByteArrayToLength(blob, ref nPos);
             int nSize = nPos - nStart;
 
             // for each named argument, get it's name and value
             int nFieldStart = nPos;
             nPos += (int)(nBlobSize - nSize);
 
-            SecurityAttribute attr = MakeAttributeInstance(action, sTypeName, blob, nFieldStart, (int)nArgs);
-
-            return attr;
+            return MakeAttributeInstance(action, sTypeName, blob, nFieldStart, (int)nArgs);
         }
 
         public static System.Type HackLoadRuntimeType(string sTypeName)
@@ -296,8 +292,7 @@ namespace ManagedMD
         private static SecurityAttribute MakeAttributeInstance(SecurityAction action, string sTypeName, byte[] blob, int nStart, int nCount)
         {
             // allocate the security attribute
-            object[] oActionConstructorArg = new object[1];
-            oActionConstructorArg[0] = action;
+            object[] oActionConstructorArg = new object[] { action };
 
             System.Type t = HackLoadRuntimeType(sTypeName);  // adhoc method
 
@@ -330,7 +325,7 @@ namespace ManagedMD
             {
 
                 // get 1 byte description of whether this is a property or field
-                bProperty = ((blob[nPos] == 0x54) ? true : false);
+                bProperty = blob[nPos] == 0x54;
                 nPos++;
 
                 // get 1 byte type
@@ -339,12 +334,12 @@ namespace ManagedMD
 
                 if (bType == 0x55)
                 {
-                    nEnumNameLength = (uint)ByteArrayToLength(blob, ref nPos);
+                    nEnumNameLength = ByteArrayToLength(blob, ref nPos);
                     sEnumType = ByteArrayToString(blob, ref nPos, nEnumNameLength);
                 }
 
                 // get length of field/property name
-                nPropNameLength = (uint)ByteArrayToLength(blob, ref nPos);
+                nPropNameLength = ByteArrayToLength(blob, ref nPos);
 
                 // get field/property
                 string sPropName = ByteArrayToString(blob, ref nPos, nPropNameLength);

@@ -28,7 +28,7 @@ namespace ManagedMD
 
 				// Data directory 14 is the CLI header entry; an address of 0 means the image has
 				// no managed header.
-				SafePointer sp = (SafePointer) OptionalHeader.DirectoryEntries[ 14 ].GetField( (object)ImageDataDirectory.Fields.VirtualAddress );
+				SafePointer sp = (SafePointer) OptionalHeader.DirectoryEntries[ 14 ].GetField( ImageDataDirectory.Fields.VirtualAddress );
 				if( sp.Address == 0 )
 				{
 					return null; // no com plus def, this is a native dll
@@ -85,8 +85,7 @@ namespace ManagedMD
 			get
 			{
 				ImageDataDirectory idd = (ImageDataDirectory)GetField( Fields.MetaData );
-				SafePointer sp = (SafePointer)idd.GetField( ImageDataDirectory.Fields.VirtualAddress );
-				return sp;
+				return (SafePointer)idd.GetField( ImageDataDirectory.Fields.VirtualAddress );
 			}
 		}
 

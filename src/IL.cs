@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using ManagedMD.Utils;
-using ManagedMD;
 
 namespace ManagedMD
 {
@@ -317,7 +316,7 @@ namespace ManagedMD
 			{
 				if 	(CurrentStep.Operation.Params==OperandParams.InlineBrTarget)
 				{
-					int branchOffset=Offset+(int)CurrentStep.Operand;;
+					int branchOffset=Offset+(int)CurrentStep.Operand;
 					bool bHit=false;
 					// A target already carrying a stack whose PreviousOffset is this branch has
 					// been explored from here, so it is not entered again; this stops loops from
@@ -551,24 +550,24 @@ namespace ManagedMD
 
 				case ILOpCodes.CEE_STLOC_0:
 					if (input.Count>0)
-						htLocals[0]=(StackElement)input[0];
+						htLocals[0]=input[0];
 					break;
 				case ILOpCodes.CEE_STLOC_1:
 					if (input.Count>0)
-						htLocals[1]=(StackElement)input[0];
+						htLocals[1]=input[0];
 					break;
 				case ILOpCodes.CEE_STLOC_2:
 					if (input.Count>0)
-						htLocals[2]=(StackElement)input[0];
+						htLocals[2]=input[0];
 					break;
 				case ILOpCodes.CEE_STLOC_3:
 					if (input.Count>0)
-						htLocals[3]=(StackElement)input[0];
+						htLocals[3]=input[0];
 					break;
 				case ILOpCodes.CEE_STLOC:
 				case ILOpCodes.CEE_STLOC_S:
 					if (input.Count>0)
-						htLocals[CurrentStep.Operand]=(StackElement)input[0];
+						htLocals[CurrentStep.Operand]=input[0];
 					break;
 
 				case ILOpCodes.CEE_LDFLD:
@@ -576,7 +575,7 @@ namespace ManagedMD
 					fDef=CurrentStep.Operand as Field;
 					if (htFields.Contains(fDef))
 					{
-						output.Add((StackElement)htFields[fDef]);
+						output.Add(htFields[fDef]);
 					}
 					else
 					{
@@ -588,7 +587,7 @@ namespace ManagedMD
 				case ILOpCodes.CEE_STFLD:
 				case ILOpCodes.CEE_STSFLD:
 					fDef=CurrentStep.Operand as Field;
-					htFields[fDef]=(StackElement)input[0];
+					htFields[fDef]=input[0];
 					break;
 
 				case ILOpCodes.CEE_LDARG_0:
@@ -618,7 +617,7 @@ namespace ManagedMD
 							argNumber=(int)CurrentStep.Operand;
 							break;
 					}
-					pDef=(m_Method.Params[argNumber]);
+					pDef=m_Method.Params[argNumber];
 					// Argument values come from the caller-supplied stack when it has one at this
 					// index; otherwise the declared parameter type is used.
 					if (Arguments!=null && Arguments.Elements.Count>argNumber)
@@ -632,10 +631,10 @@ namespace ManagedMD
 					}
 					break;
 				case ILOpCodes.CEE_STARG_S:
-					pDef=(m_Method.Params[(byte)CurrentStep.Operand]);
+					pDef=m_Method.Params[(byte)CurrentStep.Operand];
 					break;
 				case ILOpCodes.CEE_STARG:
-					pDef=(m_Method.Params[(int)CurrentStep.Operand]);
+					pDef=m_Method.Params[(int)CurrentStep.Operand];
 					break;
 
 				case ILOpCodes.CEE_LDC_I4_S:
@@ -700,7 +699,7 @@ namespace ManagedMD
 					output.Add(new StackElement(ElementType.OBJECT, null, null));
 					break;
 				case ILOpCodes.CEE_LDSTR:
-					output.Add(new StackElement(ElementType.STRING, null, (string)CurrentStep.Operand));
+					output.Add(new StackElement(ElementType.STRING, null, CurrentStep.Operand));
 					break;
 				case ILOpCodes.CEE_NEWOBJ:
 					// Arguments:

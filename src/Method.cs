@@ -554,7 +554,7 @@ namespace ManagedMD
 		public MethodBase GetRuntimeMethod()
 		{
 			// Returns null when the declaring type cannot be loaded into the runtime.
-			System.Type type = Type.GetRuntimeType(Type, (byte) 0);
+			System.Type type = Type.GetRuntimeType(Type, 0);
 			
 			if (type == null)
 			{
@@ -596,8 +596,8 @@ namespace ManagedMD
 			}
 
 			MethodBase method = null;
-			BindingFlags flags = (BindingFlags) ( (isStatic ? BindingFlags.Static: BindingFlags.Instance)
-				|  BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.NonPublic);
+			BindingFlags flags = (isStatic ? BindingFlags.Static: BindingFlags.Instance)
+				|  BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.NonPublic;
 			
 			ParameterModifier[] pm = new ParameterModifier[argtypes.Length];
 			
@@ -639,10 +639,7 @@ namespace ManagedMD
 			{
 				obRetVal = InvokeCtor(args);
 				
-				if (obRetVal != null)
-					return true;
-				else
-					return false;
+				return obRetVal != null;
 			}
 			
 			// I.  Get the root type and attempt to find the method
@@ -774,7 +771,7 @@ namespace ManagedMD
 			
 			try
 			{
-				type = ManagedMD.Type.GetRuntimeType(Type, (byte) 0);
+				type = ManagedMD.Type.GetRuntimeType(Type, 0);
 			}
 			catch (Exception)
 			{
@@ -902,9 +899,7 @@ namespace ManagedMD
 				else
 				{
 					object[] o = mtable.ReadRecord((m_Type.m_mdUpToMethod & 0xffffff) );
-					uint mdParamList = (uint) o[5];
-					
-					m_mdUpToParam = mdParamList;
+					m_mdUpToParam = (uint) o[5];
 				}
 			}
 		}

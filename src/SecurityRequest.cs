@@ -15,15 +15,8 @@ namespace ManagedMD
 
         public override string ToString()
         {
-            string[] buf = new string[6];
-            buf[0] = "Action: ";
-            buf[1] = System.Enum.GetName(typeof(SecurityAction), Action);
-            buf[2] = System.Environment.NewLine;
-            buf[3] = "PermSet: ";
-            buf[4] = System.Environment.NewLine;
-            buf[5] = PermissionSetXml;
-
-            return string.Concat(buf);
+            return "Action: " + System.Enum.GetName(typeof(SecurityAction), Action) + System.Environment.NewLine
+                + "PermSet: " + System.Environment.NewLine + PermissionSetXml;
         }
     }
 }

@@ -342,7 +342,7 @@ namespace ManagedMD
 
             // firstArg is true when the generic flag is set, so the generic parameter Count is
             // skipped and the scan stops at the argument Count.
-            bool firstArg = !((aEl[0].Value & Constants.GENERIC) == 0);
+            bool firstArg = (aEl[0].Value & Constants.GENERIC) != 0;
 
             // The scan runs only when bits 1 and 2 of the first element's value are both clear.
             // Otherwise i stays 0 and the indexes below count from the start of the array.
@@ -746,7 +746,7 @@ namespace ManagedMD
             get
             {
                 Element[] elements = Elements;
-                bool firstArg = (((elements[0].Value & Constants.GENERIC) != 0) ? true : false);
+                bool firstArg = (elements[0].Value & Constants.GENERIC) != 0;
 
                 foreach(Element el in elements)
                 {

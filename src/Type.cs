@@ -138,8 +138,7 @@ namespace ManagedMD
 					{
 						// Column 5 of a MethodDef row is its ParamList, the first parameter of the
 						// following method.
-						uint next_param = (uint)tbMethods.ReadRecord((m_mdUpToMethod & 0x00FFFFFF))[5];
-						m_aMethods[r-1].m_mdUpToParam = next_param;
+						m_aMethods[r-1].m_mdUpToParam = (uint)tbMethods.ReadRecord(m_mdUpToMethod & 0x00FFFFFF)[5];
 					}
 				}
 				return m_aMethods;
@@ -347,11 +346,11 @@ namespace ManagedMD
 							// A body that is a MethodDef is searched on this type and its bases;
 							// any other token is resolved as a reference.
 							if(maybe_declare1 >> 24 == (uint)TableType.MethodDef)
-								decl1 = (Method)FindMethod(maybe_declare1);
+								decl1 = FindMethod(maybe_declare1);
 							else
 								decl1 = (Method)new Method(m_Module, maybe_declare1).ResolveReference();
 							if(maybe_declare2 >> 24 == (uint)TableType.MethodDef)
-								decl2 = (Method)m_Module.FindMethod(maybe_declare2);
+								decl2 = m_Module.FindMethod(maybe_declare2);
 							else
 								decl2 = (Method)new Method(m_Module, maybe_declare2).ResolveReference();
 							// A body named in two rows keeps the declaration of the last one.
@@ -580,7 +579,7 @@ namespace ManagedMD
 					}
 					int numEvents = (int)(upToEvent - firstEvent);
 					m_aEvents = new Event[numEvents];
-					for(uint i = 0; i < (int)numEvents; i++)
+					for(uint i = 0; i < numEvents; i++)
 					{
 						m_aEvents[i] = new Event(m_Module, firstEvent+i);
 						m_aEvents[i].m_Type = this;
@@ -627,7 +626,7 @@ namespace ManagedMD
 					}
 					int numProperties = (int)(upToProperty - firstProperty);
 					m_aProperties = new Property[numProperties];
-					for(uint i = 0; i < (int)numProperties; i++)
+					for(uint i = 0; i < numProperties; i++)
 					{
 						m_aProperties[i] = new Property(m_Module, firstProperty+i);
 						m_aProperties[i].m_Type = this;
