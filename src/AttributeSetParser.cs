@@ -252,21 +252,21 @@ namespace ManagedMD
                 if (nCommaPos >= 0)
                 {
                     string sClassName = sTypeName.Substring(0, nCommaPos);
-                    int assyChars = -1;
+                    int nAssyEnd = -1;
                     if (sTypeName.Length > (nCommaPos + 1))
                     {
-                        assyChars = sTypeName.IndexOf(',', nCommaPos + 1);
+                        nAssyEnd = sTypeName.IndexOf(',', nCommaPos + 1);
                     }
-                    if (assyChars < 0)
+                    if (nAssyEnd < 0)
                     {
-                        assyChars = sTypeName.Length;
+                        nAssyEnd = sTypeName.Length;
                     }
                     int i = nCommaPos + 1;
                     while (i < sTypeName.Length && sTypeName[i] == ' ')
                         i++;
                     if (i < sTypeName.Length)
                     {
-                        string sAssyName = sTypeName.Substring(i, assyChars - i) + ".dll";
+                        string sAssyName = sTypeName.Substring(i, nAssyEnd - i) + ".dll";
                         System.Reflection.Assembly assy = null;
                         try
                         {

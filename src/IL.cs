@@ -411,14 +411,14 @@ namespace ManagedMD
 			}
 
 			// 2. Find stack that contains predecessor
-			ProgramStep nonConstPS=(ProgramStep)ProgramSteps[Offset];
+			ProgramStep nextStep=(ProgramStep)ProgramSteps[Offset];
 			{
 				bool bOldParent=false;
 				// Exit from the cycle:
 				if (CurrentStep.Operation.Flow==ControlFlow.COND_BRANCH
 					|| CurrentStep.Operation.Flow==ControlFlow.BRANCH)
 				{
-					foreach (PossibleStack ps in nonConstPS.Stacks)
+					foreach (PossibleStack ps in nextStep.Stacks)
 					{
 						if (ps.PreviousOffset==CurrentStep.Offset)
 						{
@@ -429,7 +429,7 @@ namespace ManagedMD
 					if (bOldParent)
 						return false;
 				}
-				CurrentStep=nonConstPS;
+				CurrentStep=nextStep;
 				return true;
 			}
 		}

@@ -558,7 +558,7 @@ namespace ManagedMD
 					uint casesCount = (uint)(pOp + len);
 					len+=4;
 					// A zero count prints no targets and consumes only the 4-byte count.
-					for(uint qw=0; qw < casesCount; qw++)
+					for(uint i=0; i < casesCount; i++)
 					{
 						// Each target is read from the running offset and is relative to the end
 						// of the instruction, not resolved to an address.
@@ -571,7 +571,7 @@ namespace ManagedMD
 					// one byte later.
 					byte Nargs = (byte)(pOp + len);
 					len++;
-					for(byte qw=0;qw<Nargs;qw++)
+					for(byte i=0;i<Nargs;i++)
 					{
 						str = str + " " + ((ushort)(pOp + len)).ToString("X");
 						len += 2;

@@ -169,10 +169,10 @@ namespace ManagedMD
 		/// <param name='assemblyName'>Assembly name.</param>
 		public Assembly GetAssembly(AssemblyName assemblyName)
 		{
-			foreach (Assembly obs in m_Assemblies)
+			foreach (Assembly assem in m_Assemblies)
 			{
-				if (obs.FullName.Equals(assemblyName))
-					return obs;
+				if (assem.FullName.Equals(assemblyName))
+					return assem;
 			}
 			return null;
 		}
@@ -191,9 +191,9 @@ namespace ManagedMD
 		/// </param>
 		public Assembly FindAssembly(AssemblyName assemblyName)
 		{
-			Assembly ass=GetAssembly(assemblyName);
-			if (ass!=null)
-				return ass;
+			Assembly assem=GetAssembly(assemblyName);
+			if (assem!=null)
+				return assem;
 
 			if (LocateAssembly!=null)
 			{
@@ -202,10 +202,10 @@ namespace ManagedMD
 				string pathNew=LocateAssembly(assemblyName);
 				if (pathNew==null)
 					return null;
-				ass=new Assembly(pathNew, this);
-				ass.m_Application=this;
-				AddAssemblyOrReference(ass, false);
-				return ass;
+				assem=new Assembly(pathNew, this);
+				assem.m_Application=this;
+				AddAssemblyOrReference(assem, false);
+				return assem;
 			}
 
 			foreach (string curPath in PathList)
@@ -220,12 +220,12 @@ namespace ManagedMD
 					{
 						try
 						{
-							ass=new Assembly(newPath, this);
-							if (ass.FullName.Equals(assemblyName))
+							assem=new Assembly(newPath, this);
+							if (assem.FullName.Equals(assemblyName))
 							{
-								ass.m_Application=this;
-								AddAssemblyOrReference(ass, false);
-								return ass;
+								assem.m_Application=this;
+								AddAssemblyOrReference(assem, false);
+								return assem;
 							}
 						}
 						catch(Exception)

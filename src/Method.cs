@@ -245,7 +245,7 @@ namespace ManagedMD
 					// This is the number of Param table rows that belong to this method. For
 					// example, a list starting at 0x08000005 with the next method starting at
 					// 0x08000008 gives 3 rows.
-					uint param_saTableEnd = m_mdUpToParam - m_mdParamList;
+					uint paramRowsEnd = m_mdUpToParam - m_mdParamList;
 					uint nLength = Sig.ArgCount;
 					
 					// An instance method's 'this' takes slot 0 as a synthetic Param, which shifts
@@ -253,7 +253,7 @@ namespace ManagedMD
 					if ((Sig.Flags & ManagedMD.Signature.Constants.HASTHIS) != 0)	// if instance
 					{
 						++start;
-						++param_saTableEnd;
+						++paramRowsEnd;
 						++nLength;
 					}
 						
@@ -267,7 +267,7 @@ namespace ManagedMD
 						uint mdParam;
 						// Parameters beyond the method's Param rows have no metadata row. They get
 						// token 0, and Param then names them by their sequence.
-						if (start < param_saTableEnd)
+						if (start < paramRowsEnd)
 							mdParam = m_mdParamList + j;
 						else
 							mdParam = 0;
@@ -885,13 +885,13 @@ namespace ManagedMD
 				
 				if ( (m_Type.m_mdUpToMethod & 0xffffff) > mtable.Length)
 				{
-					Table params_ = m_Module.GetTable(TableType.Param);
+					Table paramTable = m_Module.GetTable(TableType.Param);
 					
-					if (params_ != null)
+					if (paramTable != null)
 					{
 						// This is the token one past the last Param row. For example, 5 Param rows
 						// give 0x08000006.
-						m_mdUpToParam = 0x08000000 + params_.Length + 1;
+						m_mdUpToParam = 0x08000000 + paramTable.Length + 1;
 					}
 					else
 						m_mdUpToParam = 0x08000001;

@@ -129,14 +129,14 @@ namespace ManagedMD
                 return (uint) ( ( (first & 0x3f) << 8) 
                     | second);
             byte third = (byte) sp++;
-            byte forth = (byte) sp++;
+            byte fourth = (byte) sp++;
 
             // Four-byte form. Only the low five bits of the first byte count, so the result never
             // exceeds 0x1fffffff.
             return (uint) ( ( (first & 0x1f) << 24) 
                 | (((uint)second) << 16) 
                 | (((uint)third) << 8) 
-                | forth);
+                | fourth);
         }
 
         /// <summary>
@@ -197,7 +197,7 @@ namespace ManagedMD
             bool firstArg = true;
             bool typeok = true;
 
-            bool pinned = false;
+            bool genericInst = false;
 
             foreach(Element el in Elements)
             {
@@ -231,12 +231,12 @@ namespace ManagedMD
                         }
                         else
                         {
-                            // Opens a list of el.Value items. A preceding GENERICINST (pinned)
+                            // Opens a list of el.Value items. A preceding GENERICINST
                             // makes it an angle-bracket list for type arguments.
                             nest.Push((int) el.Value);
-                            if(pinned) 
+                            if(genericInst) 
                             {
-                                pinned = false;
+                                genericInst = false;
                                 bracket.Push(1);
                             }
                             else
@@ -250,7 +250,7 @@ namespace ManagedMD
                         // Count as a type-argument list.
                         if(el.Value == ElementType.GENERICINST)
                         {
-                            pinned = true;
+                            genericInst = true;
                             break;
                         }
                         s.Append(ElementType.Names[el.Value]);

@@ -291,11 +291,11 @@ namespace ManagedMD
 						aColumn = new Column[] { new Column("NestedClass", TableType.TypeDef),
 												 new Column("EnclosingClass", TableType.TypeDef) };
 					if(i == TableType.Param)
-						aColumn = new Column[] { new Column("Flage", ColumnType.TwoBytes),
+						aColumn = new Column[] { new Column("Flags", ColumnType.TwoBytes),
 												 new Column("Sequence", ColumnType.TwoBytes),
 												 new Column("Name", ColumnType.IndexString) };
 					if(i == TableType.Property)
-						aColumn = new Column[] { new Column("Flage", ColumnType.TwoBytes),
+						aColumn = new Column[] { new Column("Flags", ColumnType.TwoBytes),
 												 new Column("Name", ColumnType.IndexString),
 												 new Column("Type", ColumnType.IndexBlob) };
 					if(i == TableType.PropertyMap)
@@ -383,17 +383,17 @@ namespace ManagedMD
 		/// </summary>
 		public int DecodeCodedIndex(CodedIndex type, uint index, out TableType table, out uint indexInTable)
 		{
-			int cit = type - CodedIndex.Min;
-			int iits = m_IndexDecodeTableSizes[cit];
+			int kind = type - CodedIndex.Min;
+			int tagBits = m_IndexDecodeTableSizes[kind];
 			int retVal = 2;
 			// A coded index fits in 2 bytes only while every target table has fewer than 2^(16 -
 			// tag bits) rows. With 2 tag bits the limit is 16384 rows.
 			uint tableMax = 1;
-			for(int i=0; i<16 - iits; i++)
+			for(int i=0; i<16 - tagBits; i++)
 			{
 				tableMax <<= 1;
 			}
-			foreach(TableType t in m_IndexDecodeTable[cit])
+			foreach(TableType t in m_IndexDecodeTable[kind])
 			{
 				if(GetTableLength(t) >= tableMax)
 				{
@@ -403,7 +403,7 @@ namespace ManagedMD
 			}
 
 			uint mask = 0;
-			for(int i=0; i<iits; i++)
+			for(int i=0; i<tagBits; i++)
 			{
 				mask <<= 1;
 				mask |= 1;
@@ -412,12 +412,12 @@ namespace ManagedMD
 			uint tag = index & mask;
 			// A tag can name a slot past the end of its row, or a None slot; the out-of-range case
 			// throws here.
-			if(tag >= m_IndexDecodeTable[cit].Length)
+			if(tag >= m_IndexDecodeTable[kind].Length)
 				throw new BadImageFormatException("Coded index tag out of range.");
-			table = m_IndexDecodeTable[cit][tag];
+			table = m_IndexDecodeTable[kind][tag];
 			// Row number without the tag bits. For example, 0x0D with 2 tag bits gives tag 1 and
 			// row 3.
-			indexInTable = index >> iits;
+			indexInTable = index >> tagBits;
 			return retVal;
 		}
 
@@ -426,15 +426,15 @@ namespace ManagedMD
 		/// </summary>
 		public UInt32 GetCodedIndexSize(CodedIndex type)
 		{
-			int cit = type - CodedIndex.Min;
-			int iits = m_IndexDecodeTableSizes[cit];
+			int kind = type - CodedIndex.Min;
+			int tagBits = m_IndexDecodeTableSizes[kind];
 			UInt32 retVal = 2;
 			UInt32 tableMax = 1;
-			for(int i=0; i<16 - iits; i++)
+			for(int i=0; i<16 - tagBits; i++)
 			{
 				tableMax <<= 1;
 			}
-			foreach(TableType t in m_IndexDecodeTable[cit])
+			foreach(TableType t in m_IndexDecodeTable[kind])
 			{
 				if(GetTableLength(t) >= tableMax)
 				{

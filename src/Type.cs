@@ -300,13 +300,13 @@ namespace ManagedMD
 				if(m_Implements == null)
 				{
 					ArrayList al = new ArrayList();
-					Table tbMemberImpl = m_Module.GetTable(TableType.InterfaceImpl);
-					if(tbMemberImpl == null)
+					Table tbInterfaceImpl = m_Module.GetTable(TableType.InterfaceImpl);
+					if(tbInterfaceImpl == null)
 						return m_Implements = new Type[0];
-					uint uiLen = tbMemberImpl.Length;
+					uint uiLen = tbInterfaceImpl.Length;
 					for(uint i = 1; i <= uiLen; i++)
 					{
-						object[] oa = tbMemberImpl.ReadRecord(i);
+						object[] oa = tbInterfaceImpl.ReadRecord(i);
 						// InterfaceImpl columns: 0 is the implementing class and 1 is the
 						// interface.
 						if((uint)oa[0] == m_Token)
@@ -328,33 +328,33 @@ namespace ManagedMD
 				if(m_InterfaceMap == null)
 				{
 					m_InterfaceMap = new System.Collections.Specialized.ListDictionary();
-					Table tbMemberImpl = m_Module.GetTable(TableType.MethodImpl);
-					if(tbMemberImpl == null)
+					Table tbMethodImpl = m_Module.GetTable(TableType.MethodImpl);
+					if(tbMethodImpl == null)
 						return m_InterfaceMap;
-					uint uiLen = tbMemberImpl.Length;
+					uint uiLen = tbMethodImpl.Length;
 					for(uint i = 1; i <= uiLen; i++)
 					{
-						object[] oa = tbMemberImpl.ReadRecord(i);
+						object[] oa = tbMethodImpl.ReadRecord(i);
 						// MethodImpl columns: 0 is the class, 1 is the body and 2 is the
 						// declaration. The map is keyed by body.
 						if((uint)oa[0] == m_Token)
 						{
-							uint maybe_declare1 = (uint)oa[1];
-							uint maybe_declare2 = (uint)oa[2];
-							Method decl1 = null;
-							Method decl2 = null;
+							uint tkBody = (uint)oa[1];
+							uint tkDeclaration = (uint)oa[2];
+							Method body = null;
+							Method declaration = null;
 							// A body that is a MethodDef is searched on this type and its bases;
 							// any other token is resolved as a reference.
-							if(maybe_declare1 >> 24 == (uint)TableType.MethodDef)
-								decl1 = FindMethod(maybe_declare1);
+							if(tkBody >> 24 == (uint)TableType.MethodDef)
+								body = FindMethod(tkBody);
 							else
-								decl1 = (Method)new Method(m_Module, maybe_declare1).ResolveReference();
-							if(maybe_declare2 >> 24 == (uint)TableType.MethodDef)
-								decl2 = m_Module.FindMethod(maybe_declare2);
+								body = (Method)new Method(m_Module, tkBody).ResolveReference();
+							if(tkDeclaration >> 24 == (uint)TableType.MethodDef)
+								declaration = m_Module.FindMethod(tkDeclaration);
 							else
-								decl2 = (Method)new Method(m_Module, maybe_declare2).ResolveReference();
+								declaration = (Method)new Method(m_Module, tkDeclaration).ResolveReference();
 							// A body named in two rows keeps the declaration of the last one.
-							m_InterfaceMap[decl1] = decl2;
+							m_InterfaceMap[body] = declaration;
 						}
 					}
 				}
