@@ -140,18 +140,18 @@ namespace ManagedMD
                     s = stream;
                     break;
                 }
-							// A missing #Blob or #US heap is replaced by a one-byte heap holding
-							// 0. Index 0 then decodes as length 0 and yields an empty blob or
-							// string. A missing #Strings or #GUID heap still returns null.
-							if(s == null)
-							{
-								if(name == "#Blob" || name == "#US")
-								{
-									// Means no blobs ... Empty blob
-									return new Stream(name, new SafePointer(new byte[]{0}), 1);
-								}
-							}
-							return s;
+            // A missing #Blob or #US heap is replaced by a one-byte heap holding 0. Index 0 then
+            // decodes as length 0 and yields an empty blob or string. A missing #Strings or #GUID
+            // heap still returns null.
+            if(s == null)
+            {
+                if(name == "#Blob" || name == "#US")
+                {
+                    // Means no blobs ... Empty blob
+                    return new Stream(name, new SafePointer(new byte[]{0}), 1);
+                }
+            }
+            return s;
         }
 
         protected override Header.FieldInfo[] GetFields()
