@@ -1,8 +1,5 @@
 using System;
-using System.Linq;
 using ManagedMD.Utils;
-using Type=ManagedMD.Utils.Type;
-using System.IO;
 
 namespace ManagedMD
 {
